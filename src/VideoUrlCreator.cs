@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+
+namespace TeltaRen
+{
+	public static class VideoUrlCreator
+	{
+		/// <summary>
+		/// Builds the relative path for a video and ensures its folder exists; nothing is
+		/// downloaded here.
+		/// </summary>
+		public static string Create(string url, string subPath)
+		{			
+			var filename = Path.GetFileName(url);
+			var documentsPath = "";
+
+			documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+			documentsPath = documentsPath + "/videos" + subPath;	
+
+			if (!Directory.Exists(documentsPath))
+				Directory.CreateDirectory(documentsPath);
+
+			return (Path.Combine("/videos" + subPath, filename));
+		}
+	}
+}
