@@ -14,7 +14,7 @@ namespace TeltaRen
     public class App : Xamarin.Forms.Application
     {
         public static Size ScreenSize;
-        public static RavenClient SENTRY;
+        public static RavenClient SENTRY = new RavenClient(string.Empty);
 
         // The URL for the WebService
         public static string domain = "http://app.example";

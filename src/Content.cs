@@ -48,4 +48,33 @@ namespace TeltaRen
 			this.content_videos = new List<ContentListItem>();
 		}
 	}
+
+	/// <summary>
+	/// One item of a content block's list: an image, a video, a numbered or a bulleted row.
+	/// </summary>
+	public class ContentListItem : RealmObject
+	{
+		[Indexed]
+		public int _id { get; set; }
+		public string content_type { get; set; }
+		public int list_index { get; set; }
+		public int content_id { get; set; }
+		public int content_parent_index { get; set; }
+		public string poster { get; set; }
+		public string content_url { get; set; }
+		public string content { get; set; }
+		public string label { get; set; }
+
+		public ContentListItem()
+		{
+			this.content_id = 0;
+			this.list_index = 0;
+			this.content_parent_index = 0;
+			this.content_type = "";
+			this.content = "";
+			this.label = "";
+			this.poster = "";
+			this.content_url = "";
+		}
+	}
 }

@@ -4,7 +4,6 @@ using Android.Media;
 using Android.Views;
 using Android.Widget;
 using TeltaRen;
-using Java.Nio;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

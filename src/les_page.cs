@@ -215,7 +215,7 @@ namespace TeltaRen
         {
             // Stored in the content field; the local named content below shadows it, so
             // this.content is used to reach the field.
-            content = new MultiContent(les.titel, les.beschrijving);
+            this.content = new MultiContent(les.titel, les.beschrijving);
 
             StackLayout top_bar = les_header();
 

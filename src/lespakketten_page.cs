@@ -322,7 +322,7 @@ namespace TeltaRen
                                     Children = {
                                         new Image()
                                         {
-                                            Source = ImageSource.FromResource("melnemex.icon.settings.png", null),
+                                            Source = ImageSource.FromResource("melnemex.icon.settings.png"),
                                             Aspect = Aspect.AspectFit,
                                             HorizontalOptions = LayoutOptions.StartAndExpand
                                         },
@@ -454,7 +454,7 @@ namespace TeltaRen
                     Image lespijl = new Image
                     {
                         HorizontalOptions = LayoutOptions.End,
-                        Source = ImageSource.FromResource("melnemex.icon.arrow_right_dark.png", null),
+                        Source = ImageSource.FromResource("melnemex.icon.arrow_right_dark.png"),
                         Aspect = Aspect.AspectFit
                     };
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Plugin.CurrentActivity;
 using Plugin.Permissions;
 using Xamarin.Forms;
 

@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace TeltaRen.Tests
+{
+    public class SyncTests
+    {
+        static object Block(int index, string type, string titel = "", string tekst = "", string leesMeer = "", string[] items = null)
+        {
+            var list = (items ?? new string[0]).Select((c, i) => new { content = c, list_index = i, label = "item " + i }).ToArray();
+            return new
+            {
+                content_index = index, content_type = type, content_titel = titel, content_tekst = tekst, content_lees_meer = leesMeer,
+                content_afbeeldingen = type == "afbeeldingen" ? list : new object[0],
+                content_videos = type == "videos" ? list : new object[0],
+                content_list_numbers = type == "list_numbers" ? list : new object[0],
+                content_list_bullet = type == "list_bullet" ? list : new object[0],
+            };
+        }
+
+        static object ExtraBlock(int index, string type, string tekst, string[] items)
+        {
+            var list = items.Select((c, i) => new { content_extra = c, list_index = i }).ToArray();
+            return new
+            {
+                content_extra_index = index, content_extra_type = type, content_extra_titel = "Extra " + index, content_extra_tekst = tekst, content_extra_lees_meer = "",
+                content_extra_afbeeldingen = type == "afbeeldingen" ? list : new object[0],
+                content_extra_videos = type == "videos" ? list : new object[0],
+                content_extra_list_numbers = type == "list_numbers" ? list : new object[0],
+                content_extra_list_bullet = type == "list_bullet" ? list : new object[0],
+            };
+        }
+
+        [Fact]
+        public void SyncStoresCurriculaLessonsCoursesAndTheirBlocks()
+        {
+            WordpressWebRequest.ResetDB().Wait();
+            string media = Path.Combine(Home.Folder, "media");
+            Directory.CreateDirectory(media);
+            File.WriteAllBytes(Path.Combine(media, "a.png"), new byte[] { 1, 2, 3 });
+            string image = new Uri(Path.Combine(media, "a.png")).AbsoluteUri;
+            string video = new Uri(Path.Combine(media, "v.mp4")).AbsoluteUri;
+
+            var syncdata = new
+            {
+                syncdata = new
+                {
+                    lespakket = new
+                    {
+                        create = new object[] {
+                            new { id = 1, updatedate = "1", titel = "Pakket een", info = "<blue>Over</blue> een", lessen = new[] { 11, 12 } },
+                            new { id = 2, updatedate = "1", titel = "Pakket twee", info = "twee", lessen = new[] { 13 } } },
+                        update = new object[0], delete = new int[0]
+                    },
+                    les = new
+                    {
+                        create = new object[] {
+                            new { id = 11, updatedate = "1", titel = "Les een", vakken = new[] { 21, 22 }, vakken_label = "Vak A, Vak B",
+                                beschrijving = new[] {
+                                    Block(0, "list_bullet", "Doel", "Tekst<br />een", "http://lees.example/meer", new[] { "rij 1", "rij 2" }),
+                                    Block(1, "afbeeldingen", items: new[] { image, image }),
+                                    Block(2, "videos", items: new[] { video }),
+                                    Block(3, "list_numbers", items: new[] { "stap 1" }) },
+                                beschrijving_extra = new[] { ExtraBlock(0, "list_bullet", "extra tekst", new[] { "extra rij" }) } },
+                            new { id = 12, updatedate = "1", titel = "Les twee", vakken = new int[0], vakken_label = "", beschrijving = new object[0], beschrijving_extra = new object[0] },
+                            new { id = 13, updatedate = "1", titel = "Les drie", vakken = new int[0], vakken_label = "", beschrijving = new object[0], beschrijving_extra = new object[0] } },
+                        update = new object[0], delete = new int[0]
+                    },
+                    vak = new
+                    {
+                        create = new object[] {
+                            new { id = 21, updatedate = "1", titel = "Vak A", beschrijving = new[] { Block(0, "list_bullet", "Vak tekst", "a", items: new[] { "vak rij" }) } },
+                            new { id = 22, updatedate = "1", titel = "Vak B", beschrijving = new object[0] } },
+                        update = new object[0], delete = new int[0]
+                    },
+                    message = new { whipe = false, lang = "en" }
+                }
+            };
+
+            Assert.True(new SyncObject(JsonConvert.SerializeObject(syncdata)).Sync());
+
+            Assert.Equal(new[] { "Pakket een", "Pakket twee" }, SyncObject.GetLespaketten().Select(l => l.titel));
+            Assert.Equal(new[] { "Les een", "Les twee" }, SyncObject.GetLessen(1).Select(l => l.titel));
+            Les les = SyncObject.GetLes(11);
+            Assert.Equal(new[] { "list_bullet", "afbeeldingen", "videos", "list_numbers" }, les.beschrijving.Select(c => c.content_type));
+            Assert.Equal(new[] { "rij 1", "rij 2" }, MELNEMEX.GetContentListData(11, 0, ContentType.list_bullet).Select(i => i.content));
+            var images = MELNEMEX.GetContentListData(11, 1, ContentType.afbeeldingen);
+            Assert.Equal(new[] { "/images/11_1_0/a.png", "/images/11_1_1/a.png" }, images.Select(i => i.content));
+            var videoItem = MELNEMEX.GetContentListData(11, 2, ContentType.videos).Single();
+            Assert.Equal(video, videoItem.content_url);
+            Assert.Equal("/videos/11_2_0/v.mp4", videoItem.content);
+            Assert.Equal("extra rij", MELNEMEX.GetContentExtraListData(11, 0, ContentType.list_bullet).Single().content);
+            Vak vak = SyncObject.GetVak(21);
+            Assert.Equal("Vak A", vak.titel);
+            Assert.Equal("Vak tekst", vak.beschrijving.Single().content_titel);
+            Assert.Equal("en", Settings.Language);
+            string downloaded = Path.Combine(Home.Folder, "images/11_1_0/a.png");
+            for (int i = 0; i < 50 && !File.Exists(downloaded); i++) System.Threading.Thread.Sleep(100);
+            Assert.True(File.Exists(downloaded));
+        }
+    }
+}
