@@ -1,0 +1,32 @@
+using System.Linq;
+using Xunit;
+
+namespace TeltaRen.Tests
+{
+    public class LoginTests
+    {
+        [Fact]
+        public void LoginKeepsTheDeviceIdOrSaysWhyNot()
+        {
+            var server = new Server();
+            try
+            {
+                PingResponse right = new WordpressLogin().Login("juf@school.example", "gym123");
+                Assert.True(right.valid);
+                Assert.Equal(right.GUID, Settings.GUID);
+                Assert.Equal("juf@school.example", Settings.UserName);
+                Assert.Contains(right.GUID, server.Ajax.User("juf@school.example")["devices"].Values<string>());
+                Assert.True(Request.PingLogin().Result);
+
+                PingResponse wrong = new WordpressLogin().Login("juf@school.example", "fout");
+                Assert.False(wrong.valid);
+                Assert.NotEqual("devicesFull", wrong.message);
+
+                PingResponse full = new WordpressLogin().Login("vol@school.example", "gym123");
+                Assert.False(full.valid);
+                Assert.Equal("devicesFull", full.message);
+            }
+            finally { server.Ajax.Stop(); }
+        }
+    }
+}
