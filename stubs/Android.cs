@@ -21,21 +21,42 @@ namespace Android.OS
 {
     public class Bundle { }
 
-    /// <summary>The app's main thread: work posted to it runs when the phone pumps it.</summary>
+    /// <summary>The app's main thread: it runs the work posted to it, one piece after another.</summary>
     public static class Looper
     {
         static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
-        public static Thread MainThread { get; private set; }
+        static int operations, running;
+        static DateTime lastWork = DateTime.UtcNow;
         public static readonly SynchronizationContext Context = new LooperContext();
+        public static readonly Thread MainThread = new Thread(Loop) { IsBackground = true, Name = "main" };
+
+        static Looper() => MainThread.Start();
+
+        static void Loop()
+        {
+            SynchronizationContext.SetSynchronizationContext(Context);
+            foreach (var action in queue.GetConsumingEnumerable())
+            {
+                Volatile.Write(ref running, 1);
+                try { action(); }
+                catch (Exception e) { Console.WriteLine("main thread: " + e); }
+                lastWork = DateTime.UtcNow;
+                Volatile.Write(ref running, 0);
+            }
+        }
 
         public static void Post(Action action) => queue.Add(action);
 
-        /// <summary>Runs posted work on this thread until none arrives for the quiet time.</summary>
-        public static void Pump(int quietMilliseconds = 300)
+        /// <summary>
+        /// Waits until no async operation (an async void handler, a WebClient download) is under
+        /// way and the main thread has had no work for the quiet time.
+        /// </summary>
+        public static void WaitIdle(int quietMilliseconds = 100, int timeoutMilliseconds = 60000)
         {
-            MainThread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(Context);
-            while (queue.TryTake(out var action, quietMilliseconds)) action();
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
+            while (DateTime.UtcNow < end && !(queue.Count == 0 && Volatile.Read(ref running) == 0 && Volatile.Read(ref operations) == 0
+                && (DateTime.UtcNow - lastWork).TotalMilliseconds >= quietMilliseconds))
+                Thread.Sleep(10);
         }
 
         class LooperContext : SynchronizationContext
@@ -47,6 +68,8 @@ namespace Android.OS
                 else Looper.Post(() => d(state));
             }
             public override SynchronizationContext CreateCopy() => this;
+            public override void OperationStarted() => Interlocked.Increment(ref operations);
+            public override void OperationCompleted() => Interlocked.Decrement(ref operations);
         }
     }
 }
@@ -92,6 +115,9 @@ namespace Android.App
 
     public class Activity : Context
     {
+        /// <summary>What Android calls when it starts the activity.</summary>
+        public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+
         protected virtual void OnCreate(Bundle savedInstanceState) { }
     }
 }

@@ -28,5 +28,24 @@ namespace TeltaRen.Tests
             }
             finally { server.Ajax.Stop(); }
         }
+
+        [Fact]
+        public void LoginFormReachesTheCurriculaOrShowsWhyNot()
+        {
+            var server = new Server();
+            try
+            {
+                var phone = Screen.Start(server, "en");
+                phone.Touch("tap", "[Continue]");
+                Assert.Contains("\"Login invalid\"", phone.LoginAs("juf@school.example", "fout"));
+                Assert.Contains(MELNEMEX.LOC("devicesFull"), phone.LoginAs("vol@school.example", "gym123"));
+
+                string screen = phone.LoginAs("juf@school.example", "gym123");
+                Assert.Contains("row: Les 1: Klimmen", screen);
+                Assert.Equal("true", Settings.LoggedIn);
+                Assert.NotEmpty(Settings.GUID);
+            }
+            finally { server.Ajax.Stop(); }
+        }
     }
 }
