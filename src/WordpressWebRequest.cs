@@ -30,7 +30,8 @@ namespace TeltaRen
         #region Public methods
         /// <summary>
         /// Returns false only when an exception reaches the catch; with syncOnline false no request
-        /// is built and data becomes an empty SyncObject.
+        /// is built and data becomes an empty SyncObject. With resetDb the store is emptied first,
+        /// so the server sends all its data.
         /// </summary>
         public static async Task<bool> WP_Request(bool syncOnline = false, bool resetDb = false)
         {
@@ -40,6 +41,11 @@ namespace TeltaRen
                 // this step must finish before the second task runs.
                 await Task.Run(() =>
                 {
+                    if (resetDb)
+                    {
+                        ResetDB().Wait();
+                    }
+
                     if (syncOnline)
                     {
                         var sync = GetCurrentSyncData();

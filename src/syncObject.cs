@@ -55,14 +55,21 @@ namespace TeltaRen
         public SyncObject() { }
 
         /// <summary>
-        /// Blocks the calling thread until InsertData finishes on a pool thread. It always returns
-        /// true, even when InsertData fails and returns false.
+        /// Blocks the calling thread until the whipe (when the message asks for it), the creates,
+        /// the updates and the deletes finish on a pool thread. It returns true, even when
+        /// InsertData fails and returns false.
         /// </summary>
         public bool Sync()
         {
             Task.Run(() =>
             {
+                if (message.whipe)
+                {
+                    WhipeAllData().Wait();
+                }
                 InsertData();
+                UpdateData();
+                DeleteData();
                 Console.WriteLine("DONE");
             }).Wait();
 
@@ -270,6 +277,7 @@ namespace TeltaRen
                         _tl.creationdate = _les.creationdate;
                         _tl.updatedate = _les.updatedate;
                         _tl.titel = _les.titel;
+                        _tl.vakken_label = _les.vakken_label;
                     }
 
                     contentListItems.AddRange(UpdateContent(_les.beschrijving,_les.id));
@@ -369,6 +377,7 @@ namespace TeltaRen
 
             foreach(Content content in _content)
             {
+                content.content_id = id;
                 Realm realm = Realm.GetInstance();
                 using (var transaction = realm.BeginWrite())
                 {
@@ -406,6 +415,7 @@ namespace TeltaRen
 
             foreach(ContentExtra contentExtra in _contentExtra)
             {
+                contentExtra.content_extra_id = id;
                 Realm realm = Realm.GetInstance();
                 using (var transaction = realm.BeginWrite())
                 {
@@ -449,11 +459,9 @@ namespace TeltaRen
                 ContentListItem item = _item;
                 item.label = _item.label;
                 item.content = _item.content;
-                // Here the item type is copied from the parent content block, whereas
-                // SaveContentListItem uses the list kind. GetContentListData filters on the list
-                // kind name, so which of these is stored decides whether an updated item is found
-                // on read.
-                item.content_type = content.content_type;
+                // The list kind, as SaveContentListItem stores it: GetContentListData filters on
+                // the list kind name.
+                item.content_type = type.ToString();
                 item.content_id = content.content_id;
                 item.content_parent_index = content.content_index;
                 item.list_index = _item.list_index;
@@ -495,7 +503,7 @@ namespace TeltaRen
                 ContentExtraListItem item = _item;
                 item.label = _item.label;
                 item.content_extra = _item.content_extra;
-                item.content_extra_type = contentExtra.content_extra_type;
+                item.content_extra_type = type.ToString();
                 item.content_extra_id = contentExtra.content_extra_id;
                 item.content_extra_parent_index = contentExtra.content_extra_index;
                 item.list_index = _item.list_index;
