@@ -479,8 +479,8 @@ namespace TeltaRen
         }
 
 		/// <summary>
-		/// Rows are converted to Content and rendered with the default content_extra = false. Image
-		/// strips for these rows are therefore looked up in the ContentListItem table.
+		/// Rows are converted to Content and rendered with content_extra set, so their list items,
+		/// images and videos are looked up in the ContentExtraListItem table.
 		/// </summary>
 		public static StackLayout BuildStackFromContentExtra(List<ContentExtra> content)
 		{
@@ -493,7 +493,7 @@ namespace TeltaRen
 
 			foreach (var row in content)
 			{
-				_content.Children.Add(CreateContentItem(ConvertContentExtraToContent(row)));
+				_content.Children.Add(CreateContentItem(ConvertContentExtraToContent(row), true));
 			}
 
 			return _content;
@@ -694,8 +694,10 @@ namespace TeltaRen
                     });
                 }
 
-                //Check if content have other lists of content (bullets, numbers)
-				if (GetContentListData(c.content_id, c.content_index, type).Count > 0)
+                //Check if content have other lists of content (bullets, numbers); extra blocks keep
+                //theirs in the extra table
+                var listData = content_extra ? GetContentExtraListData(c.content_id, c.content_index, type) : GetContentListData(c.content_id, c.content_index, type);
+				if (listData.Count > 0)
 				{
                     content_right.BackgroundColor = Color.White;
                     content_right.Spacing = 0;
@@ -706,7 +708,7 @@ namespace TeltaRen
                         Spacing = 5
 					};
                     
-					foreach (var r in GetContentListData(c.content_id, c.content_index, type))
+					foreach (var r in listData)
 					{
 						// Image and video items are not shown as checklist rows. For those types
 						// the list stack is still added, and the panel still turns white, but the

@@ -352,6 +352,7 @@ namespace TeltaRen
                                             Aspect = Aspect.AspectFit,
                                             HorizontalOptions = LayoutOptions.EndAndExpand  
                                         },
+                                        btn_menu,
                                     },
                                     WidthRequest = 60,
                                     HeightRequest = 42,

@@ -70,6 +70,11 @@ namespace TeltaRen
                         new LabelSmall(MELNEMEX.LOC("deviceId", false)),
                         lbl_device,
 
+                        new LabelSmall(MELNEMEX.LOC("personaldata", false)),
+                        ent_firstname,
+                        ent_lastname,
+                        btn_save,
+
                         new LabelSmall(MELNEMEX.LOC("changepassword", false)),
                         lbl_pws_error,
                         ent_pw_new,

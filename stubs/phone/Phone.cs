@@ -30,7 +30,17 @@ namespace TeltaRen.Phone
             Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Documents"));
             linksShown = Forms.OpenedUris.Count;
             var activity = new MainActivity();
-            Looper.Post(() => activity.PerformCreate(null));
+            Looper.Post(() =>
+            {
+                activity.PerformCreate(null);
+                // A new main page replaces all that was shown, the modal pages too, as on Android.
+                activity.Application.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName != nameof(Application.MainPage)) return;
+                    while (activity.Application.MainPage.Navigation.ModalStack.Count > 0)
+                        activity.Application.MainPage.Navigation.PopModalAsync(false);
+                };
+            });
             Looper.WaitIdle();
         }
 
