@@ -9,43 +9,35 @@ namespace TeltaRen.Tests
         public void LoginKeepsTheDeviceIdOrSaysWhyNot()
         {
             var server = new Server();
-            try
-            {
-                PingResponse right = new WordpressLogin().Login("juf@school.example", "gym123");
-                Assert.True(right.valid);
-                Assert.Equal(right.GUID, Settings.GUID);
-                Assert.Equal("juf@school.example", Settings.UserName);
-                Assert.Contains(right.GUID, server.Ajax.User("juf@school.example")["devices"].Values<string>());
-                Assert.True(Request.PingLogin().Result);
+            PingResponse right = new WordpressLogin().Login("juf@school.example", "gym123");
+            Assert.True(right.valid);
+            Assert.Equal(right.GUID, Settings.GUID);
+            Assert.Equal("juf@school.example", Settings.UserName);
+            Assert.Contains(right.GUID, server.Ajax.User("juf@school.example")["devices"].Values<string>());
+            Assert.True(Request.PingLogin().Result);
 
-                PingResponse wrong = new WordpressLogin().Login("juf@school.example", "fout");
-                Assert.False(wrong.valid);
-                Assert.NotEqual("devicesFull", wrong.message);
+            PingResponse wrong = new WordpressLogin().Login("juf@school.example", "fout");
+            Assert.False(wrong.valid);
+            Assert.NotEqual("devicesFull", wrong.message);
 
-                PingResponse full = new WordpressLogin().Login("vol@school.example", "gym123");
-                Assert.False(full.valid);
-                Assert.Equal("devicesFull", full.message);
-            }
-            finally { server.Ajax.Stop(); }
+            PingResponse full = new WordpressLogin().Login("vol@school.example", "gym123");
+            Assert.False(full.valid);
+            Assert.Equal("devicesFull", full.message);
         }
 
         [Fact]
         public void LoginFormReachesTheCurriculaOrShowsWhyNot()
         {
             var server = new Server();
-            try
-            {
-                var phone = Screen.Start(server, "en");
-                phone.Touch("tap", "[Continue]");
-                Assert.Contains("\"Login invalid\"", phone.LoginAs("juf@school.example", "fout"));
-                Assert.Contains(MELNEMEX.LOC("devicesFull"), phone.LoginAs("vol@school.example", "gym123"));
+            var phone = Screen.Start(server, "en");
+            phone.Touch("tap", "[Continue]");
+            Assert.Contains("\"Login invalid\"", phone.LoginAs("juf@school.example", "fout"));
+            Assert.Contains(MELNEMEX.LOC("devicesFull"), phone.LoginAs("vol@school.example", "gym123"));
 
-                string screen = phone.LoginAs("juf@school.example", "gym123");
-                Assert.Contains("row: Les 1: Klimmen", screen);
-                Assert.Equal("true", Settings.LoggedIn);
-                Assert.NotEmpty(Settings.GUID);
-            }
-            finally { server.Ajax.Stop(); }
+            string screen = phone.LoginAs("juf@school.example", "gym123");
+            Assert.Contains("row: Les 1: Klimmen", screen);
+            Assert.Equal("true", Settings.LoggedIn);
+            Assert.NotEmpty(Settings.GUID);
         }
     }
 }

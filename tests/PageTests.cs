@@ -18,16 +18,10 @@ namespace TeltaRen.Tests
             return phone;
         }
 
-        static void WithServer(System.Action<Server> test)
+        [Fact]
+        public void CurriculaPageShowsLessonsMenuAndOfflineNotice()
         {
             var server = new Server();
-            try { test(server); }
-            finally { server.Ajax.Stop(); }
-        }
-
-        [Fact]
-        public void CurriculaPageShowsLessonsMenuAndOfflineNotice() => WithServer(server =>
-        {
             var phone = LoggedIn(server);
             string screen = phone.Show();
             Assert.Contains("(page 1 of 2)", screen);
@@ -42,11 +36,12 @@ namespace TeltaRen.Tests
 
             Assert.DoesNotContain("[Verbergen]", phone.Touch("tap", "[Verbergen]"));
             Assert.DoesNotContain("[Verbergen]", Screen.Restart(server).Show());
-        });
+        }
 
         [Fact]
-        public void LessonPageShowsItsTabsAndOpensACourse() => WithServer(server =>
+        public void LessonPageShowsItsTabsAndOpensACourse()
         {
+            var server = new Server();
             var phone = LoggedIn(server);
             string screen = phone.Touch("tap", "row: Les 1: Klimmen");
             Assert.Contains("\"Klimrek klaarzetten\"", screen);
@@ -68,11 +63,12 @@ namespace TeltaRen.Tests
 
             phone.Touch("tap", Back);
             Assert.IsType<lespakketten_page.lespakket_overview_page>(phone.Top);
-        });
+        }
 
         [Fact]
-        public void ImageStripPagesAndGoesFullScreen() => WithServer(server =>
+        public void ImageStripPagesAndGoesFullScreen()
         {
+            var server = new Server();
             var phone = LoggedIn(server);
             string screen = phone.Touch("tap", "row: Les 1: Klimmen");
             Assert.DoesNotContain("prev.png", screen);
@@ -87,11 +83,12 @@ namespace TeltaRen.Tests
             Assert.Contains("images/201_1_0/opstelling-1.png (file)", screen);
             phone.Touch("tap", "[Back]");
             Assert.IsType<les_page>(phone.Top);
-        });
+        }
 
         [Fact]
-        public void VideoDownloadsThenPlaysAndStops() => WithServer(server =>
+        public void VideoDownloadsThenPlaysAndStops()
         {
+            var server = new Server();
             var phone = LoggedIn(server);
             string file = Path.Combine(Home.Folder, "videos/201_2_0/klimmen.mp4");
             File.Delete(file);
@@ -105,19 +102,21 @@ namespace TeltaRen.Tests
             screen = phone.Touch("tap", "[Stop Video]");
             Assert.Contains("(Stopped)", screen);
             Assert.Contains("[Replay Video]", screen);
-        });
+        }
 
         [Fact]
-        public void ReadMoreOpensTheBlocksLink() => WithServer(server =>
+        public void ReadMoreOpensTheBlocksLink()
         {
+            var server = new Server();
             var phone = LoggedIn(server);
             phone.Touch("tap", "row: Les 1: Klimmen");
             Assert.Contains("opened link: http://www.activekids.example/lees-meer/klimmen", phone.Touch("tap", "[Read More]"));
-        });
+        }
 
         [Fact]
-        public void SettingsChangePasswordAndNamesThenLogOut() => WithServer(server =>
+        public void SettingsChangePasswordAndNamesThenLogOut()
         {
+            var server = new Server();
             var phone = LoggedIn(server);
             const string Settings_ = "[button over melnemex.icon.settings.png]";
             phone.Touch("tap", Settings_);
@@ -144,7 +143,7 @@ namespace TeltaRen.Tests
             Assert.IsType<login_page>(phone.Top);
             Assert.Contains("entry \"Username\"", screen);
             Assert.Equal("", Settings.UserName);
-        });
+        }
 
         class Connectivity : IConnectivity
         {

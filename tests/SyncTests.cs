@@ -107,71 +107,63 @@ namespace TeltaRen.Tests
         public void ServerChangesReachTheStoreAndTheLessonPage()
         {
             var server = new Server();
-            try
-            {
-                var phone = Screen.Start(server, "en");
-                phone.Touch("tap", "[Continue]");
-                phone.LoginAs("juf@school.example", "gym123");
+            var phone = Screen.Start(server, "en");
+            phone.Touch("tap", "[Continue]");
+            phone.LoginAs("juf@school.example", "gym123");
 
-                JObject data = server.Data;
-                var les = (JObject)data["les"][0];
-                les["titel"] = "Les 1: Klauteren";
-                les["updatedate"] = "2024-02-01 10:00";
-                les["vakken"] = new JArray(301);
-                les["beschrijving"][0]["content_tekst"] = "Nieuwe doelen";
-                les["beschrijving"][0]["content_list_bullet"] = JArray.FromObject(new[] { new { list_index = 0, content = "Alleen het klimrek" } });
-                data["les"][1]["vakken"] = new JArray();
-                data["les"][1]["updatedate"] = "2024-02-01 10:00";
-                data["vak"][1].Remove();
-                data["lespakket"][0]["lessen"] = new JArray(201, 203);
-                data["lespakket"][0]["updatedate"] = "2024-02-01 10:00";
-                server.Save(data);
+            JObject data = server.Data;
+            var les = (JObject)data["les"][0];
+            les["titel"] = "Les 1: Klauteren";
+            les["updatedate"] = "2024-02-01 10:00";
+            les["vakken"] = new JArray(301);
+            les["beschrijving"][0]["content_tekst"] = "Nieuwe doelen";
+            les["beschrijving"][0]["content_list_bullet"] = JArray.FromObject(new[] { new { list_index = 0, content = "Alleen het klimrek" } });
+            data["les"][1]["vakken"] = new JArray();
+            data["les"][1]["updatedate"] = "2024-02-01 10:00";
+            data["vak"][1].Remove();
+            data["lespakket"][0]["lessen"] = new JArray(201, 203);
+            data["lespakket"][0]["updatedate"] = "2024-02-01 10:00";
+            server.Save(data);
 
-                phone = Screen.Restart(server);
-                Assert.Equal("Les 1: Klauteren", SyncObject.GetLes(201).titel);
-                Assert.Equal(new[] { "Alleen het klimrek" }, MELNEMEX.GetContentListData(201, 0, ContentType.list_bullet).Select(i => i.content));
-                Assert.Null(SyncObject.GetVak(302));
-                Assert.Equal(new[] { "Les 1: Klauteren", "Les 3: Springen" }, SyncObject.GetLessen(101).Select(l => l.titel));
+            phone = Screen.Restart(server);
+            Assert.Equal("Les 1: Klauteren", SyncObject.GetLes(201).titel);
+            Assert.Equal(new[] { "Alleen het klimrek" }, MELNEMEX.GetContentListData(201, 0, ContentType.list_bullet).Select(i => i.content));
+            Assert.Null(SyncObject.GetVak(302));
+            Assert.Equal(new[] { "Les 1: Klauteren", "Les 3: Springen" }, SyncObject.GetLessen(101).Select(l => l.titel));
 
-                string screen = phone.Touch("tap", "row: Les 1: Klauteren");
-                Assert.Contains("\"Nieuwe doelen\"", screen);
-                Assert.Contains("\"Alleen het klimrek\"", screen);
-                Assert.DoesNotContain("Matten eronder", screen);
-                screen = phone.Touch("tap", "[Courses]");
-                Assert.Contains("row: Course 1 | Klimmen", screen);
-                Assert.DoesNotContain("Balanceren", screen);
-            }
-            finally { server.Ajax.Stop(); }
+            string screen = phone.Touch("tap", "row: Les 1: Klauteren");
+            Assert.Contains("\"Nieuwe doelen\"", screen);
+            Assert.Contains("\"Alleen het klimrek\"", screen);
+            Assert.DoesNotContain("Matten eronder", screen);
+            screen = phone.Touch("tap", "[Courses]");
+            Assert.Contains("row: Course 1 | Klimmen", screen);
+            Assert.DoesNotContain("Balanceren", screen);
         }
 
         [Fact]
         public void WhipeAndResetStartFromAnEmptyStore()
         {
             var server = new Server();
-            try
-            {
-                Screen.Start(server, "en");
-                Assert.True(new WordpressLogin().Login("juf@school.example", "gym123").valid);
-                Assert.True(WordpressWebRequest.WP_Request(true, true).Result);
-                Assert.Equal(2, SyncObject.GetLespaketten().Count);
+            Screen.Start(server, "en");
+            Assert.True(new WordpressLogin().Login("juf@school.example", "gym123").valid);
+            Assert.True(WordpressWebRequest.WP_Request(true, true).Result);
+            Assert.Equal(2, SyncObject.GetLespaketten().Count);
 
-                // Another language: the server answers whipe and creates everything anew.
-                Settings.Language = "de";
-                Assert.True(WordpressWebRequest.WP_Request(true, false).Result);
-                Assert.True(WordpressWebRequest.data.message.whipe);
-                Assert.Equal(new[] { 101, 102 }, SyncObject.GetLespaketten().Select(l => l.id));
-                Assert.Equal(3, SyncObject.GetLessen().Count);
+            // Another language: the server answers whipe and creates everything anew.
+            Settings.Language = "de";
+            Assert.True(WordpressWebRequest.WP_Request(true, false).Result);
+            Assert.True(WordpressWebRequest.data.message.whipe);
+            Assert.Equal(new[] { 101, 102 }, SyncObject.GetLespaketten().Select(l => l.id));
+            Assert.Equal(3, SyncObject.GetLessen().Count);
 
-                // A new login in the same language: the server sends creates only, for what it has.
-                JObject data = server.Data;
-                data["lespakket"][1].Remove();
-                server.Save(data);
-                Assert.True(WordpressWebRequest.WP_Request(true, true).Result);
-                Assert.False(WordpressWebRequest.data.message.whipe);
-                Assert.Equal(new[] { 101 }, SyncObject.GetLespaketten().Select(l => l.id));
-                Assert.Equal(3, SyncObject.GetLessen().Count);
-            }
-            finally { server.Ajax.Stop(); }
+            // A new login in the same language: the server sends creates only, for what it has.
+            JObject data = server.Data;
+            data["lespakket"][1].Remove();
+            server.Save(data);
+            Assert.True(WordpressWebRequest.WP_Request(true, true).Result);
+            Assert.False(WordpressWebRequest.data.message.whipe);
+            Assert.Equal(new[] { 101 }, SyncObject.GetLespaketten().Select(l => l.id));
+            Assert.Equal(3, SyncObject.GetLessen().Count);
         }
     }
 }

@@ -58,8 +58,6 @@ namespace TeltaRen.Server
             });
         }
 
-        public void Stop() => listener.Close();
-
         void Serve(HttpListenerContext context)
         {
             var response = context.Response;
