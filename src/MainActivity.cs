@@ -5,7 +5,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace TeltaRen
 {
-    [Activity(Label = "TeltaRen", MainLauncher = true)]
+    [Activity(MainLauncher = true)]
     public class MainActivity : FormsAppCompatActivity
     {
         protected override void OnCreate(Bundle bundle)

@@ -110,7 +110,6 @@ namespace Android.App
     public class ActivityAttribute : Attribute
     {
         public bool MainLauncher { get; set; }
-        public string Label { get; set; }
     }
 
     public class Activity : Context
