@@ -16,9 +16,7 @@ namespace SharpRaven
 {
     public class RavenClient
     {
-        public string Dsn { get; }
-
-        public RavenClient(string dsn) { Dsn = dsn; }
+        public RavenClient(string dsn) { }
 
         public string Capture(Data.SentryEvent @event)
         {

@@ -150,7 +150,7 @@ namespace TeltaRen.Phone
             foreach (var child in Children(element)) Prepare(child);
         }
 
-        public VideoView VideoOf(MyVideoView view) =>
+        VideoView VideoOf(MyVideoView view) =>
             renderers.TryGetValue(view, out object renderer) ? renderer.GetType().GetProperty("Control").GetValue(renderer) as VideoView : null;
 
         void Print(Element element)
