@@ -41,8 +41,7 @@ namespace TeltaRen.Tests
         [Fact]
         public void LessonPageShowsItsTabsAndOpensACourse()
         {
-            var server = new Server();
-            var phone = LoggedIn(server);
+            var phone = LoggedIn(new Server());
             string screen = phone.Touch("tap", "row: Les 1: Klimmen");
             Assert.Contains("\"Klimrek klaarzetten\"", screen);
             Assert.Contains("opstelling-1.png", screen);
@@ -68,8 +67,7 @@ namespace TeltaRen.Tests
         [Fact]
         public void ImageStripPagesAndGoesFullScreen()
         {
-            var server = new Server();
-            var phone = LoggedIn(server);
+            var phone = LoggedIn(new Server());
             string screen = phone.Touch("tap", "row: Les 1: Klimmen");
             Assert.DoesNotContain("prev.png", screen);
             screen = phone.Touch("tap", "[button over melnemex.icon.next.png]");
@@ -88,8 +86,7 @@ namespace TeltaRen.Tests
         [Fact]
         public void VideoDownloadsThenPlaysAndStops()
         {
-            var server = new Server();
-            var phone = LoggedIn(server);
+            var phone = LoggedIn(new Server());
             string file = Path.Combine(Home.Folder, "videos/201_2_0/klimmen.mp4");
             File.Delete(file);
             phone.Touch("tap", "row: Les 1: Klimmen");
@@ -107,8 +104,7 @@ namespace TeltaRen.Tests
         [Fact]
         public void ReadMoreOpensTheBlocksLink()
         {
-            var server = new Server();
-            var phone = LoggedIn(server);
+            var phone = LoggedIn(new Server());
             phone.Touch("tap", "row: Les 1: Klimmen");
             Assert.Contains("opened link: http://www.activekids.example/lees-meer/klimmen", phone.Touch("tap", "[Read More]"));
         }
