@@ -20,6 +20,10 @@ namespace TeltaRen
             {
                 // The target folder is created only after the data arrives, so a failed request
                 // leaves nothing on disk.
+                if (e.Cancelled || e.Error != null)
+                {
+                    return;
+                }
                 documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 documentsPath = documentsPath + "/images" + subPath;
 

@@ -56,24 +56,24 @@ namespace TeltaRen
 
         /// <summary>
         /// Blocks the calling thread until the whipe (when the message asks for it), the creates,
-        /// the updates and the deletes finish on a pool thread. It returns true, even when
-        /// InsertData fails and returns false.
+        /// the updates and the deletes finish on a pool thread. It returns what InsertData returns.
         /// </summary>
         public bool Sync()
         {
+            bool inserted = false;
             Task.Run(() =>
             {
                 if (message.whipe)
                 {
                     WhipeAllData().Wait();
                 }
-                InsertData();
+                inserted = InsertData();
                 UpdateData();
                 DeleteData();
                 Console.WriteLine("DONE");
             }).Wait();
 
-            return true;
+            return inserted;
         }
 
 
@@ -238,8 +238,8 @@ namespace TeltaRen
 
         /// <summary>
         /// Applies the update lists. Scalar fields are changed in place; link rows are reconciled
-        /// against the incoming id lists; content list items are removed and rebuilt. New rows are
-        /// collected first and added at the end of the same transaction.
+        /// against the incoming id lists; content list items are removed and rebuilt. New link and
+        /// list rows are collected first and added at the end of the same transaction.
         /// </summary>
         public void UpdateData()
         {
@@ -256,16 +256,17 @@ namespace TeltaRen
 
                 foreach(Vak _vak in vak.update)
                 {
-                    // First throws when no stored vak has this id, which aborts the whole update
-                    // transaction. The les and lespakket loops use ToList instead and silently
-                    // skip missing rows.
-                    Vak v = realm.All<Vak>().Where(x => x.id == _vak.id).First();
-                    v.creationdate = _vak.creationdate;
-                    v.updatedate = _vak.updatedate;
-                    v.titel = _vak.titel;
+                    // A vak that is not stored is skipped, as the les and lespakket loops skip
+                    // missing rows.
+                    Vak v = realm.All<Vak>().Where(x => x.id == _vak.id).FirstOrDefault();
+                    if (v != null)
+                    {
+                        v.creationdate = _vak.creationdate;
+                        v.updatedate = _vak.updatedate;
+                        v.titel = _vak.titel;
+                    }
 
-                    // UpdateContent opens its own transactions on a fresh instance while this
-                    // write transaction is still open.
+                    // UpdateContent writes within this open write transaction.
                     contentListItems.AddRange(UpdateContent(_vak.beschrijving,_vak.id));
                 }
 
@@ -367,8 +368,8 @@ namespace TeltaRen
 
         /// <summary>
         /// For each incoming content block, copies its text fields onto the stored block with the
-        /// same index under parent id, then deletes that block's old list items. The returned
-        /// replacement items are added later by the caller.
+        /// same index under parent id, or stores it when there is none, then deletes that block's
+        /// old list items. The returned replacement items are added later by the caller.
         /// </summary>
         public List<ContentListItem> UpdateContent(List<Content> _content, int id)
         {
@@ -379,11 +380,16 @@ namespace TeltaRen
             {
                 content.content_id = id;
                 Realm realm = Realm.GetInstance();
-                using (var transaction = realm.BeginWrite())
+                // Joins the write that UpdateData holds open; Realm allows one write a thread.
+                using (var transaction = realm.IsInTransaction ? null : realm.BeginWrite())
                 {
                     // Stored blocks are matched by (content_index, parent id). An incoming block
-                    // with a new index matches nothing and is not created here.
+                    // with a new index matches nothing and is created here.
                     List<Content> contents = realm.All<Content>().Where(c => c.content_index == content.content_index && c.content_id == id).ToList();
+                    if (contents.Count == 0)
+                    {
+                        realm.Add(content);
+                    }
                     
                     foreach(Content c in contents)
                     {
@@ -395,10 +401,9 @@ namespace TeltaRen
 
                     realm.RemoveRange(realm.All<ContentListItem>().Where(c => c.content_id == content.content_id && c.content_parent_index == content.content_index));
 
-                    transaction.Commit();
+                    transaction?.Commit();
                 }
-                // The four list kinds are rebuilt after the delete commits, so image downloads
-                // happen outside the transaction.
+                // The four list kinds are rebuilt after the delete; the caller adds them.
                 contentListItems.AddRange(UpdateContentListItems(content.content_list_bullet,content,ContentType.list_bullet));
                 contentListItems.AddRange(UpdateContentListItems(content.content_list_numbers,content,ContentType.list_numbers));
                 contentListItems.AddRange(UpdateContentListItems(content.content_afbeeldingen,content,ContentType.afbeeldingen));
@@ -417,9 +422,13 @@ namespace TeltaRen
             {
                 contentExtra.content_extra_id = id;
                 Realm realm = Realm.GetInstance();
-                using (var transaction = realm.BeginWrite())
+                using (var transaction = realm.IsInTransaction ? null : realm.BeginWrite())
                 {
                     List<ContentExtra> contents = realm.All<ContentExtra>().Where(c => c.content_extra_index == contentExtra.content_extra_index && c.content_extra_id == id).ToList();
+                    if (contents.Count == 0)
+                    {
+                        realm.Add(contentExtra);
+                    }
 
                     foreach(ContentExtra c in contents)
                     {
@@ -431,7 +440,7 @@ namespace TeltaRen
                     realm.RemoveRange(realm.All<ContentExtraListItem>().Where(c => c.content_extra_id == contentExtra.content_extra_id 
                                                                                 && c.content_extra_parent_index == contentExtra.content_extra_index));
 
-                    transaction.Commit();
+                    transaction?.Commit();
                 }
                 
                 contentExtraListItems.AddRange(UpdateContentExtraListItems(contentExtra.content_extra_list_bullet,contentExtra,ContentType.list_bullet));
@@ -821,9 +830,8 @@ namespace TeltaRen
         }
 
         /// <summary>
-        /// Loads the blocks for a parent id in _id order and attaches their four list kinds. The
-        /// list lookup uses the block's _id, while list items are written with content_id set to
-        /// the parent id, so these keys must agree for items to be found.
+        /// Loads the blocks for a parent id in _id order and attaches their four list kinds, found
+        /// as they are written: by the parent id and the block's content_index.
         /// </summary>
         public static List<Content> GetContent(int parent_id)
         {
@@ -835,10 +843,10 @@ namespace TeltaRen
 
                 foreach(Content c in content)
                 {
-                    c.content_afbeeldingen = GetContentListData(c._id,ContentType.afbeeldingen);
-                    c.content_videos = GetContentListData(c._id,ContentType.videos);
-                    c.content_list_bullet = GetContentListData(c._id,ContentType.list_bullet);
-                    c.content_list_numbers = GetContentListData(c._id,ContentType.list_numbers);
+                    c.content_afbeeldingen = GetContentListData(c.content_id,c.content_index,ContentType.afbeeldingen);
+                    c.content_videos = GetContentListData(c.content_id,c.content_index,ContentType.videos);
+                    c.content_list_bullet = GetContentListData(c.content_id,c.content_index,ContentType.list_bullet);
+                    c.content_list_numbers = GetContentListData(c.content_id,c.content_index,ContentType.list_numbers);
                 }
 
                 return content;
@@ -860,10 +868,10 @@ namespace TeltaRen
                                                             .OrderBy(c => c._id).ToList<ContentExtra>();
                 foreach(ContentExtra c in content_extra)
                 {
-                    c.content_extra_afbeeldingen = GetContentExtraListData(c._id,ContentType.afbeeldingen);
-                    c.content_extra_videos = GetContentExtraListData(c._id,ContentType.videos);
-                    c.content_extra_list_bullet = GetContentExtraListData(c._id,ContentType.list_bullet);
-                    c.content_extra_list_numbers = GetContentExtraListData(c._id,ContentType.list_numbers);
+                    c.content_extra_afbeeldingen = GetContentExtraListData(c.content_extra_id,c.content_extra_index,ContentType.afbeeldingen);
+                    c.content_extra_videos = GetContentExtraListData(c.content_extra_id,c.content_extra_index,ContentType.videos);
+                    c.content_extra_list_bullet = GetContentExtraListData(c.content_extra_id,c.content_extra_index,ContentType.list_bullet);
+                    c.content_extra_list_numbers = GetContentExtraListData(c.content_extra_id,c.content_extra_index,ContentType.list_numbers);
                 }  
                 return content_extra;
             }
@@ -878,13 +886,13 @@ namespace TeltaRen
         /// Items are matched by the enum name stored as text and returned in list_index order.
         /// Renaming a ContentType member would hide items that are already stored.
         /// </summary>
-        public static List<ContentListItem> GetContentListData(int content_id, ContentType type)
+        public static List<ContentListItem> GetContentListData(int content_id, int content_parent_index, ContentType type)
         {
             try 
             {
                 string _type = type.ToString();
                 return Realm.GetInstance().All<ContentListItem>()
-                                        .Where(c => c.content_id == content_id && c.content_type == _type)
+                                        .Where(c => c.content_id == content_id && c.content_parent_index == content_parent_index && c.content_type == _type)
                                         .OrderBy(c => c.list_index).ToList<ContentListItem>();
             }
             catch (Exception ex)
@@ -894,13 +902,13 @@ namespace TeltaRen
             }
         }
 
-        public static List<ContentExtraListItem> GetContentExtraListData(int content_extra_id, ContentType type)
+        public static List<ContentExtraListItem> GetContentExtraListData(int content_extra_id, int content_extra_parent_index, ContentType type)
         {
             try 
             {
                 string _type = type.ToString();
                 return Realm.GetInstance().All<ContentExtraListItem>()
-                                        .Where(c => c.content_extra_id == content_extra_id && c.content_extra_type == _type)
+                                        .Where(c => c.content_extra_id == content_extra_id && c.content_extra_parent_index == content_extra_parent_index && c.content_extra_type == _type)
                                         .OrderBy(c => c.list_index).ToList<ContentExtraListItem>();
             }
             catch (Exception ex)

@@ -1,6 +1,7 @@
 // Stand-in for the Realm database (Realm NuGet package, not served here): the members the app calls.
 // Objects live in memory, one list a type; a committed write saves them (without [Ignored] members)
-// to default.realm.json in the Personal folder, read back at the first GetInstance.
+// to default.realm.json in the Personal folder, read back at the first GetInstance. As Realm does, it
+// refuses a second write on a thread that has one open.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +22,7 @@ namespace Realms
     [AttributeUsage(AttributeTargets.Property)] public class IgnoredAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class PreserveAttribute : Attribute { }
 
-    public class Realm
+    public class Realm : IDisposable
     {
         static Realm instance;
         static readonly object sync = new object();
@@ -58,10 +59,16 @@ namespace Realms
             lock (sync) return Table<T>().ToList().AsQueryable();
         }
 
+        public bool IsInTransaction
+        {
+            get { lock (sync) return writes.Any(w => w.thread == Environment.CurrentManagedThreadId); }
+        }
+
         public Transaction BeginWrite()
         {
             lock (sync)
             {
+                if (IsInTransaction) throw new InvalidOperationException("The Realm is already in a write transaction on this thread.");
                 var t = new Transaction(this);
                 writes.Push(t);
                 return t;
@@ -95,6 +102,9 @@ namespace Realms
 
         public void RemoveAll<T>() where T : RealmObject => RemoveRange(All<T>());
 
+        /// <summary>The one shared instance stays open for the next GetInstance.</summary>
+        public void Dispose() { }
+
         void Log(Action undo)
         {
             if (writes.Count == 0) throw new InvalidOperationException("Cannot modify managed objects outside of a write transaction.");
@@ -127,6 +137,7 @@ namespace Realms
         {
             readonly Realm realm;
             internal readonly List<Action> undo = new List<Action>();
+            internal readonly int thread = Environment.CurrentManagedThreadId;
             bool done;
 
             internal Transaction(Realm realm) { this.realm = realm; }

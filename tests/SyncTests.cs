@@ -44,6 +44,7 @@ namespace TeltaRen.Tests
             File.WriteAllBytes(Path.Combine(media, "a.png"), new byte[] { 1, 2, 3 });
             string image = new Uri(Path.Combine(media, "a.png")).AbsoluteUri;
             string video = new Uri(Path.Combine(media, "v.mp4")).AbsoluteUri;
+            string missing = new Uri(Path.Combine(media, "missing.png")).AbsoluteUri;
 
             var syncdata = new
             {
@@ -74,7 +75,7 @@ namespace TeltaRen.Tests
                     {
                         create = new object[] {
                             new { id = 21, updatedate = "1", titel = "Vak A", beschrijving = new[] { Block(0, "list_bullet", "Vak tekst", "a", items: new[] { "vak rij" }) } },
-                            new { id = 22, updatedate = "1", titel = "Vak B", beschrijving = new object[0] } },
+                            new { id = 22, updatedate = "1", titel = "Vak B", beschrijving = new[] { Block(0, "afbeeldingen", items: new[] { missing }) } } },
                         update = new object[0], delete = new int[0]
                     },
                     message = new { whipe = false, lang = "en" }
@@ -87,6 +88,8 @@ namespace TeltaRen.Tests
             Assert.Equal(new[] { "Les een", "Les twee" }, SyncObject.GetLessen(1).Select(l => l.titel));
             Les les = SyncObject.GetLes(11);
             Assert.Equal(new[] { "list_bullet", "afbeeldingen", "videos", "list_numbers" }, les.beschrijving.Select(c => c.content_type));
+            Assert.Equal(new[] { "rij 1", "rij 2" }, les.beschrijving[0].content_list_bullet.Select(i => i.content));
+            Assert.Equal("extra rij", les.beschrijving_extra.Single().content_extra_list_bullet.Single().content_extra);
             Assert.Equal(new[] { "rij 1", "rij 2" }, MELNEMEX.GetContentListData(11, 0, ContentType.list_bullet).Select(i => i.content));
             var images = MELNEMEX.GetContentListData(11, 1, ContentType.afbeeldingen);
             Assert.Equal(new[] { "/images/11_1_0/a.png", "/images/11_1_1/a.png" }, images.Select(i => i.content));
@@ -101,6 +104,25 @@ namespace TeltaRen.Tests
             string downloaded = Path.Combine(Home.Folder, "images/11_1_0/a.png");
             for (int i = 0; i < 50 && !File.Exists(downloaded); i++) System.Threading.Thread.Sleep(100);
             Assert.True(File.Exists(downloaded));
+
+            // An update for a course that isn't stored is passed over; a block with a new index is stored.
+            var empty = new { create = new object[0], update = new object[0], delete = new int[0] };
+            var update = new
+            {
+                syncdata = new
+                {
+                    lespakket = empty,
+                    les = new { create = new object[0], delete = new int[0], update = new[] {
+                        new { id = 12, updatedate = "2", titel = "Les twee nieuw", vakken = new int[0], vakken_label = "",
+                            beschrijving = new[] { Block(0, "list_bullet", items: new[] { "nieuwe rij" }) }, beschrijving_extra = new object[0] } } },
+                    vak = new { create = new object[0], delete = new int[0], update = new[] { new { id = 99, updatedate = "2", titel = "Onbekend", beschrijving = new object[0] } } },
+                    message = new { whipe = false, lang = "en" }
+                }
+            };
+            Assert.True(new SyncObject(JsonConvert.SerializeObject(update)).Sync());
+            Les twee = SyncObject.GetLes(12);
+            Assert.Equal("Les twee nieuw", twee.titel);
+            Assert.Equal("nieuwe rij", twee.beschrijving.Single().content_list_bullet.Single().content);
         }
 
         [Fact]
