@@ -1,6 +1,6 @@
 // Stand-in for the Android platform (a device, not rebuilt here): the members that the app's Android
 // code calls, and Forms.Init, which gives Xamarin.Forms its platform services: a main thread (the
-// Looper), timers, a ticker for animations, text sizes, links, and the exported renderers.
+// Looper), timers, a ticker for animations, text sizes, links, alerts, and the exported renderers.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,6 +30,9 @@ namespace Android.OS
         public static readonly SynchronizationContext Context = new LooperContext();
         public static readonly Thread MainThread = new Thread(Loop) { IsBackground = true, Name = "main" };
 
+        /// <summary>What the app's code threw on the main thread, which stops an Android app.</summary>
+        public static readonly ConcurrentQueue<Exception> Crashes = new ConcurrentQueue<Exception>();
+
         static Looper() => MainThread.Start();
 
         static void Loop()
@@ -39,7 +42,7 @@ namespace Android.OS
             {
                 Volatile.Write(ref running, 1);
                 try { action(); }
-                catch (Exception e) { Console.WriteLine("main thread: " + e); }
+                catch (Exception e) { Crashes.Enqueue(e); Console.WriteLine("main thread: " + e); }
                 lastWork = DateTime.UtcNow;
                 Volatile.Write(ref running, 0);
             }
@@ -49,12 +52,13 @@ namespace Android.OS
 
         /// <summary>
         /// Waits until no async operation (an async void handler, a WebClient download) is under
-        /// way and the main thread has had no work for the quiet time.
+        /// way, but those that wait on an open alert, and the main thread has had no work for the
+        /// quiet time.
         /// </summary>
         public static void WaitIdle(int quietMilliseconds = 100, int timeoutMilliseconds = 60000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
-            while (DateTime.UtcNow < end && !(queue.Count == 0 && Volatile.Read(ref running) == 0 && Volatile.Read(ref operations) == 0
+            while (DateTime.UtcNow < end && !(queue.Count == 0 && Volatile.Read(ref running) == 0 && Volatile.Read(ref operations) <= Xamarin.Forms.Forms.OpenAlerts.Count
                 && (DateTime.UtcNow - lastWork).TotalMilliseconds >= quietMilliseconds))
                 Thread.Sleep(10);
         }
@@ -233,6 +237,9 @@ namespace Xamarin.Forms
         /// <summary>Links the app opened through Device.OpenUri, newest last.</summary>
         public static readonly List<Uri> OpenedUris = new List<Uri>();
 
+        /// <summary>Alerts shown and not yet answered, oldest first.</summary>
+        public static readonly List<AlertArguments> OpenAlerts = new List<AlertArguments>();
+
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
@@ -241,6 +248,8 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(OpenAlerts, Page.AlertSignalName);
+            MessagingCenter.Subscribe<Page, AlertArguments>(OpenAlerts, Page.AlertSignalName, (page, alert) => OpenAlerts.Add(alert));
         }
 
         class SystemResourcesProvider : ISystemResourcesProvider

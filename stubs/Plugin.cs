@@ -1,6 +1,6 @@
 // Stand-ins for Xam.Plugin.Connectivity and Plugin.Permissions (not served here): the connection
 // state comes from this machine's network, the storage permission from whether the Personal
-// folder can be written.
+// folder can be written (a test may put its own in CrossPermissions.Current).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,11 +52,18 @@ namespace Plugin.Permissions.Abstractions
     public enum Permission { Unknown, Storage }
 
     public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
+
+    public interface IPermissions
+    {
+        Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission);
+        Task<bool> ShouldShowRequestPermissionRationaleAsync(Permission permission);
+        Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions);
+    }
 }
 
 namespace Plugin.Permissions
 {
-    public class PermissionsImplementation
+    public class PermissionsImplementation : IPermissions
     {
         static PermissionStatus Status(Permission permission)
         {
@@ -89,6 +96,6 @@ namespace Plugin.Permissions
 
     public static class CrossPermissions
     {
-        public static PermissionsImplementation Current { get; } = new PermissionsImplementation();
+        public static IPermissions Current { get; set; } = new PermissionsImplementation();
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the phone (a device, not rebuilt here): it starts MainActivity as Android does, runs
-// the app's main thread, shows the page on top as numbered text lines and takes touches as typed
-// commands: tap N, type N text, pick N i, swipe N, back, show, quit.
+// the app's main thread, shows the page on top (and its open alerts) as numbered text lines and takes
+// touches as typed commands: tap N, type N text, pick N i, swipe N, back, show, quit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +20,7 @@ namespace TeltaRen.Phone
         readonly ConditionalWeakTable<Element, object> renderers = new ConditionalWeakTable<Element, object>();
         readonly HashSet<Picker> hooked = new HashSet<Picker>();
         readonly List<Picker> openPickers = new List<Picker>();
-        int linksShown;
+        int linksShown, crashesShown;
 
         /// <summary>Points the app at the server, then starts it as Android starts MainActivity.</summary>
         public Phone(string server)
@@ -29,16 +29,20 @@ namespace TeltaRen.Phone
             App.URL = App.domain + "/wp-admin/admin-ajax.php";
             Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Documents"));
             linksShown = Forms.OpenedUris.Count;
+            crashesShown = Looper.Crashes.Count;
             var activity = new MainActivity();
             Looper.Post(() =>
             {
                 activity.PerformCreate(null);
+                // The main page is shown, so that its alerts open.
+                if (activity.Application.MainPage != null) Prepare(activity.Application.MainPage);
                 // A new main page replaces all that was shown, the modal pages too, as on Android.
                 activity.Application.PropertyChanged += (s, e) =>
                 {
                     if (e.PropertyName != nameof(Application.MainPage)) return;
                     while (activity.Application.MainPage.Navigation.ModalStack.Count > 0)
                         activity.Application.MainPage.Navigation.PopModalAsync(false);
+                    Prepare(activity.Application.MainPage);
                 };
             });
             Looper.WaitIdle();
@@ -116,11 +120,19 @@ namespace TeltaRen.Phone
                     picker.SelectedIndex = int.Parse(index);
                     openPickers.Remove(picker);
                 }));
+            foreach (var alert in Forms.OpenAlerts.ToList())
+                lines.Add(($"alert \"{alert.Title}\": {alert.Message} [{alert.Cancel}]", _ =>
+                {
+                    Forms.OpenAlerts.Remove(alert);
+                    alert.SetResult(false);
+                }));
 
             var screen = new List<string> { "== " + page.GetType().Name + Position(page) + " ==" };
             screen.AddRange(lines.Select((l, i) => $"{i + 1,3} {l.text}"));
             screen.AddRange(Forms.OpenedUris.Skip(linksShown).Select(uri => "opened link: " + uri));
             linksShown = Forms.OpenedUris.Count;
+            screen.AddRange(Looper.Crashes.Skip(crashesShown).Select(e => "app stopped: " + e.Message));
+            crashesShown = Looper.Crashes.Count;
             return string.Join("\n", screen);
         }
 
