@@ -24,7 +24,9 @@ namespace TeltaRen
         public App()
         {
             CrossConnectivity.Current.ConnectivityChanged += (sender, e) => {
-                CheckPermissions();
+                // A logged-in user's pages stay as they are.
+                if (Settings.LoggedIn != "true")
+                    CheckPermissions();
             };
             CheckPermissions();
         }
@@ -36,6 +38,8 @@ namespace TeltaRen
 
                 if (statusStorage != PermissionStatus.Granted)
                 {
+                    // The alerts need a page to show on.
+                    MainPage = MainPage ?? new ContentPage();
                     if (await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Storage))
                     {
                         await MainPage.DisplayAlert("Need storage permission", "Gunna need that damn storage", "OK");
@@ -49,7 +53,7 @@ namespace TeltaRen
 
                 if (statusStorage == PermissionStatus.Granted)
                 {
-                    Init();
+                    await Init();
                 }
                 else if (statusStorage != PermissionStatus.Unknown)
                 {
@@ -64,7 +68,7 @@ namespace TeltaRen
         /// <summary>
         /// The login page or main page based on your settings
         /// </summary>
-        public void Init()
+        public async Task Init()
         {
             try{
                 if (Settings.GUID != string.Empty && Settings.UserName != string.Empty)
@@ -72,18 +76,18 @@ namespace TeltaRen
                     Console.WriteLine("Init: trying to login");
                     bool validPing = false;
                     bool dataRecieved = false;
-                    Task.Run(() =>
+                    await Task.Run(() =>
                      {
                          validPing = Request.PingLogin().Result;
 
-                     }).Wait();
+                     });
                     if (validPing)
                     {
                         Settings.LoggedIn = "true";
-                        Task.Run(() =>
+                        await Task.Run(() =>
                          {
                              dataRecieved = WordpressWebRequest.WP_Request(true, false).Result;
-                         }).Wait();
+                         });
                         Current.MainPage = new NavigationPage(new lespakketten_page());
                     }
                     else
@@ -102,7 +106,7 @@ namespace TeltaRen
             {
                 Capture(e);
                 Console.WriteLine("Init: no login");
-                if (Settings.LoggedIn != "true")
+                if (Settings.LoggedIn != "true" || MainPage == null)
                 {
                     MainPage = new NavigationPage(new login_page(LoginType.intro));
                 }

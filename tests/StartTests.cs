@@ -1,3 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
 using Xunit;
 
 namespace TeltaRen.Tests
@@ -18,6 +23,28 @@ namespace TeltaRen.Tests
             Assert.Contains("row: Les 1: Klimmen", phone.Show());
         }
 
+        class Refused : IPermissions
+        {
+            public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission) => Task.FromResult(PermissionStatus.Denied);
+            public Task<bool> ShouldShowRequestPermissionRationaleAsync(Permission permission) => Task.FromResult(false);
+            public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions) =>
+                Task.FromResult(permissions.ToDictionary(p => p, p => PermissionStatus.Denied));
+        }
+
+        [Fact]
+        public void StartWithoutStoragePermissionSaysSo()
+        {
+            var machine = CrossPermissions.Current;
+            try
+            {
+                CrossPermissions.Current = new Refused();
+                var phone = Screen.Start(new Server());
+                Assert.Contains("alert \"Storage Denied\"", phone.Show());
+                Assert.DoesNotContain("alert", phone.Touch("tap", "alert"));
+            }
+            finally { CrossPermissions.Current = machine; }
+        }
+
         [Fact]
         public void IntroPageChangesLanguageAndContinuesToTheLoginForm()
         {
@@ -33,6 +60,7 @@ namespace TeltaRen.Tests
             screen = phone.Touch("tap", "[Verder]");
             Assert.Contains("entry \"Gebruikersnaam\"", screen);
             Assert.Equal(2, phone.Top.Navigation.NavigationStack.Count);
+            Assert.Contains("[Verder]", phone.Do("back"));
         }
     }
 }
