@@ -634,14 +634,22 @@ namespace TeltaRen
 						WebClient webClient = new WebClient();
 						video.Download(webClient);
 						// When the download finishes, the download button is hidden and the play
-						// button shown. On iOS the player is first rebuilt in the same slot, with
-						// content_extra passed as false.
+						// button shown. On iOS the player is first rebuilt in the same slot. A failed
+						// download gives the download button back.
 						webClient.DownloadDataCompleted += (vidsender, vide) =>
 					   {
+						   webClient.Dispose();
+						   if (vide.Cancelled || vide.Error != null)
+						   {
+							   downloadButton.Text = "Download video";
+							   downloadButton.TextColor = Color.Default;
+							   downloadButton.IsEnabled = true;
+							   return;
+						   }
 						   downloadButton.IsVisible = false;
 						   if (Device.RuntimePlatform == Device.iOS)
 						   {
-							   _content.Children[vidIndex] = new VideoContainer(c,false);
+							   _content.Children[vidIndex] = new VideoContainer(c, content_extra);
 						   }
 						   playButton.IsVisible = true;
 					   };
@@ -750,8 +758,10 @@ namespace TeltaRen
 					};
 					button.Clicked += (sender, e) =>
 				    {
-						// Opens the link outside the app through the platform URI handler.
-						Device.OpenUri(new Uri(c.content_lees_meer));
+						// Opens the link outside the app through the platform URI handler; a link
+						// that is no absolute URI opens nothing.
+						if (Uri.TryCreate(c.content_lees_meer, UriKind.Absolute, out Uri uri))
+							Device.OpenUri(uri);
 				    };
 					content_right.Children.Add(button);
 				}

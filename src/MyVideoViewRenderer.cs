@@ -20,6 +20,7 @@ namespace TeltaRen
 		public VideoView videoview;
 		public MediaPlayer player;
 		Context _activity;
+		EventHandler prepared;
 
 		public void SurfaceChanged(ISurfaceHolder holder, global::Android.Graphics.Format format, int width, int height)
 		{
@@ -78,9 +79,10 @@ namespace TeltaRen
 				videoview.SetVideoPath(fullPath);
 				videoview.SetZOrderOnTop(true);
 
-				// Every call adds another Prepared handler; starting happens only once the file is
-				// prepared, not right after SetVideoPath.
-				videoview.Prepared += (sender, e) =>
+				// Each call replaces the Prepared handler of the call before; starting happens only
+				// once the file is prepared, not right after SetVideoPath.
+				videoview.Prepared -= prepared;
+				prepared = (sender, e) =>
 				{
 					videoview.SetBackgroundColor(global::Android.Graphics.Color.Black);
 					videoview.SetMinimumWidth(100);
@@ -88,6 +90,7 @@ namespace TeltaRen
 					if (start)
 					videoview.Start();
 				};
+				videoview.Prepared += prepared;
 			}
 			catch (Exception e)
 			{

@@ -66,10 +66,10 @@ namespace TeltaRen
             VideoDownloader.Download(video, webClient, this);
 
             // Handler is attached after the download is started, so completion before this line
-            // would not activate the view.
+            // would not activate the view; a failed download leaves it without a source.
             webClient.DownloadDataCompleted += (vidsender, vide) =>
             {
-                ActivateVideoView(true);
+                ActivateVideoView(!vide.Cancelled && vide.Error == null);
             };
         }
 

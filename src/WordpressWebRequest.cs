@@ -121,7 +121,7 @@ namespace TeltaRen
             {
                 var sync = new Syncdata();
 
-                var realm = Realm.GetInstance();
+                using var realm = Realm.GetInstance();
 
                 sync.lespakket = SyncArrayItem.ParseObjects(realm.All<Lespakket>());
                 sync.les = SyncArrayItem.ParseObjects(realm.All<Les>());
@@ -252,7 +252,7 @@ namespace TeltaRen
         {
             try
             {
-                var realm = await Realm.GetInstanceAsync();
+                using var realm = await Realm.GetInstanceAsync();
                 // All removals share one write transaction, so either every table is emptied or,
                 // when an exception is thrown before Commit, none are.
                 using (var trans = realm.BeginWrite())

@@ -86,11 +86,19 @@ namespace TeltaRen.Tests
         [Fact]
         public void VideoDownloadsThenPlaysAndStops()
         {
-            var phone = LoggedIn(new Server());
+            var server = new Server();
+            var phone = LoggedIn(server);
             string file = Path.Combine(Home.Folder, "videos/201_2_0/klimmen.mp4");
+            string served = Path.Combine(Path.GetDirectoryName(server.DataFile), "media", "klimmen.mp4");
             File.Delete(file);
+            File.Move(served, served + ".away");
             phone.Touch("tap", "row: Les 1: Klimmen");
             string screen = phone.Touch("tap", "[Download video]");
+            Assert.False(File.Exists(file));
+            Assert.DoesNotContain("[Play Video]", screen);
+
+            File.Move(served + ".away", served);
+            screen = phone.Touch("tap", "[Download video]");
             Assert.True(File.Exists(file));
             Assert.Contains("[Play Video]", screen);
 
@@ -104,9 +112,16 @@ namespace TeltaRen.Tests
         [Fact]
         public void ReadMoreOpensTheBlocksLink()
         {
-            var phone = LoggedIn(new Server());
+            var server = new Server();
+            var data = server.Data;
+            data["les"][0]["beschrijving"][3]["content_lees_meer"] = "lees-meer/verloop";
+            server.Save(data);
+            var phone = LoggedIn(server);
             phone.Touch("tap", "row: Les 1: Klimmen");
             Assert.Contains("opened link: http://www.activekids.example/lees-meer/klimmen", phone.Touch("tap", "[Read More]"));
+            string screen = phone.Touch("tap", "[Read More]", skip: 1);
+            Assert.DoesNotContain("opened link", screen);
+            Assert.DoesNotContain("app stopped", screen);
         }
 
         [Fact]
@@ -167,6 +182,13 @@ namespace TeltaRen.Tests
                 Assert.False(label.IsVisible);
                 connectivity.Change(false);
                 Assert.True(label.IsVisible);
+
+                // A change while a logged-in user reads a lesson leaves the lesson open.
+                var phone = LoggedIn(new Server());
+                phone.Touch("tap", "row: Les 1: Klimmen");
+                Android.OS.Looper.Post(() => connectivity.Change(true));
+                Android.OS.Looper.WaitIdle();
+                Assert.IsType<les_page>(phone.Top);
             }
             finally { CrossConnectivity.Current = machine; }
         }
