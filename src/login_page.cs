@@ -69,9 +69,10 @@ namespace TeltaRen
                 picker.Items.Add(item.Value);
             }
 
-            // Setting index 0 raises SelectedIndexChanged only if the handler below is already
-            // attached; here it is attached later, so the stored language stays in effect on open.
-            picker.SelectedIndex = 0;
+            // Selecting the stored language raises SelectedIndexChanged only if the handler below is
+            // already attached; here it is attached later, so the stored language stays in effect on
+            // open, and picking any other one raises it.
+            picker.SelectedIndex = landenlijst.Keys.ToList().IndexOf(Settings.Language.ToUpper());
 
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += (s, e) =>
@@ -144,7 +145,7 @@ namespace TeltaRen
             img.Source = ImageSource.FromResource("melnemex.icon.lang." + key);
 
             title.Text = MELNEMEX.LOC("login", false);
-            entr_gebruiker.Placeholder = MELNEMEX.LOC("email", false);
+            entr_gebruiker.Placeholder = MELNEMEX.LOC("username", false);
             entr_wachtwoord.Placeholder = MELNEMEX.LOC("password", false);
             btn_login.Text = MELNEMEX.LOC("login", true);
             Console.WriteLine(Settings.Language);
@@ -200,10 +201,13 @@ namespace TeltaRen
 
             btn_continue.Clicked += async delegate
             {
-                // Disabled and hidden at once so a second tap cannot push a second form page.
+                // Disabled and hidden while the form page is pushed, so a second tap cannot push a
+                // second one; back on this page, the button is there again.
                 btn_continue.IsEnabled = false;
                 btn_continue.IsVisible = false;
                 await Navigation.PushAsync(new login_page(LoginType.loginform), false);
+                btn_continue.IsEnabled = true;
+                btn_continue.IsVisible = true;
             };
 
             //info tekst
@@ -315,7 +319,8 @@ namespace TeltaRen
 
                 try
                 {
-                    // When valid is null, nothing below runs and the button stays disabled.
+                    // When valid is null the request failed, which is told, and the button is
+                    // enabled again.
                     if (valid != null)
                     {
                         if (valid.valid)
@@ -323,13 +328,21 @@ namespace TeltaRen
                             btn_login.IsVisible = false;
 
                             indicator.Text = MELNEMEX.LOC("syncing", false);
+                            bool dataRecieved = false;
                             await Task.Run(() =>
                             {
                                 // Waits on the sync result inside a worker task, so the UI thread
-                                // is not blocked; the returned flag is not checked.
-                                bool dataRecieved = WordpressWebRequest.WP_Request(true, true).Result;
+                                // is not blocked.
+                                dataRecieved = WordpressWebRequest.WP_Request(true, true).Result;
                             });
                             Console.WriteLine("Datasync completed");
+                            if (!dataRecieved)
+                            {
+                                indicator.Text = MELNEMEX.LOC("connectwifi", false);
+                                btn_login.IsVisible = true;
+                                btn_login.IsEnabled = true;
+                                return;
+                            }
 
                             // Credentials are stored only after the sync has finished.
                             Settings.UserName = entr_gebruiker.Text;
@@ -360,10 +373,18 @@ namespace TeltaRen
                             }
                         }
                     }
+                    else
+                    {
+                        indicator.Text = MELNEMEX.LOC("connectwifi", false);
+                        btn_login.IsEnabled = true;
+                    }
                 }
                 catch (Exception ex)
                 {
                     App.Capture(ex);
+                    indicator.IsVisible = false;
+                    btn_login.IsVisible = true;
+                    btn_login.IsEnabled = true;
                 }
             };
 

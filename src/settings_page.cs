@@ -36,14 +36,14 @@ namespace TeltaRen
             ent_pw_new = new EntrySettings("", MELNEMEX.LOC("newpassword", false), true);
             ent_pw_rep = new EntrySettings("", MELNEMEX.LOC("newpasswordconfirm", false), true);
 
-            btn_save.Clicked += (object sender, EventArgs e) =>
+            btn_save.Clicked += async (object sender, EventArgs e) =>
             {
-                UpdateSettings();
+                await UpdateSettings();
             };
 
-            btn_save_password.Clicked += (object sender, EventArgs e) =>
+            btn_save_password.Clicked += async (object sender, EventArgs e) =>
             {
-                UpdatePassword();
+                await UpdatePassword();
             };
 
             btn_back.Clicked += async (object sender, EventArgs e) =>
@@ -97,27 +97,27 @@ namespace TeltaRen
             Application.Current.MainPage = new NavigationPage(new login_page(LoginType.loginform));
         }
 
-        bool UpdateSettings()
+        async Task<bool> UpdateSettings()
         {
             lbl_pw_error.IsVisible = false;
             lbl_pws_error.IsVisible = false;
 
             PingResponse ping = null;
 
-            Task.Run(() =>
+            await Task.Run(() =>
             {
                 ping = new WordpressLogin().Login(Settings.UserName, Settings.Password);
-            }).Wait();
+            });
 
             if (ping != null && ping.valid)
             {
                 bool changedUserSuccesfully = false;
 
                 //update user
-                Task.Run(() =>
+                await Task.Run(() =>
                 {
                     changedUserSuccesfully = new WordpressChangeUser(ent_firstname.Text, ent_lastname.Text).ChangeUser();
-                }).Wait();
+                });
 
                 //update app settings
                 if (changedUserSuccesfully)
@@ -137,19 +137,19 @@ namespace TeltaRen
             return false;
         }
 
-        bool UpdatePassword()
+        async Task<bool> UpdatePassword()
         {
             lbl_pw_error.IsVisible = false;
             lbl_pws_error.IsVisible = false;
 
-            if (ent_pw_new.Text== ent_pw_rep.Text)
+            if (ent_pw_new.Text== ent_pw_rep.Text && !string.IsNullOrEmpty(ent_pw_new.Text))
             {
                 PingResponse ping = null;
 
-                Task.Run(() =>
+                await Task.Run(() =>
                 {
                     ping = new WordpressLogin().Login(Settings.UserName, Settings.Password); ;
-                }).Wait();
+                });
 
                 if (ping != null && ping.valid)
                 {
@@ -157,10 +157,10 @@ namespace TeltaRen
 
 
                     //update password
-                    Task.Run(() =>
+                    await Task.Run(() =>
                     {
                         changedUserSuccesfully = new WordpressChangePassword(ent_pw_new.Text).ChangePassword();
-                    }).Wait();
+                    });
 
                     if (changedUserSuccesfully)
                     {
@@ -168,6 +168,8 @@ namespace TeltaRen
                         Navigation.PopModalAsync();
                         return true;
                     }
+                    lbl_pws_error.IsVisible = true;
+                    lbl_pws_error.Text = "Validatie met server mislukt. Bent u verbonden met internet?";
                 }
                 else
                 {

@@ -31,6 +31,9 @@ namespace TeltaRen.Tests
             var server = new Server();
             var phone = Screen.Start(server, "en");
             phone.Touch("tap", "[Continue]");
+            App.URL = "http://127.0.0.1:1/wp-admin/admin-ajax.php";
+            Assert.Contains("\"Please connect to wifi\"", phone.LoginAs("juf@school.example", "gym123"));
+            App.URL = server.Ajax.Address + "/wp-admin/admin-ajax.php";
             Assert.Contains("\"Login invalid\"", phone.LoginAs("juf@school.example", "fout"));
             Assert.Contains(MELNEMEX.LOC("devicesFull"), phone.LoginAs("vol@school.example", "gym123"));
 
