@@ -42,7 +42,6 @@ namespace TeltaRen.Phone
                     if (e.PropertyName != nameof(Application.MainPage)) return;
                     while (activity.Application.MainPage.Navigation.ModalStack.Count > 0)
                         activity.Application.MainPage.Navigation.PopModalAsync(false);
-                    Prepare(activity.Application.MainPage);
                 };
             });
             Looper.WaitIdle();
