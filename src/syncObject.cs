@@ -272,13 +272,13 @@ namespace TeltaRen
 
                 foreach(Les _les in les.update)
                 {
-                    List<Les> _tls = realm.All<Les>().Where(x => x.id == _les.id).ToList(); //_toLes = Temporary Les
-                    foreach(Les _tl in _tls)
+                    List<Les> storedLessen = realm.All<Les>().Where(x => x.id == _les.id).ToList();
+                    foreach(Les storedLes in storedLessen)
                     {
-                        _tl.creationdate = _les.creationdate;
-                        _tl.updatedate = _les.updatedate;
-                        _tl.titel = _les.titel;
-                        _tl.vakken_label = _les.vakken_label;
+                        storedLes.creationdate = _les.creationdate;
+                        storedLes.updatedate = _les.updatedate;
+                        storedLes.titel = _les.titel;
+                        storedLes.vakken_label = _les.vakken_label;
                     }
 
                     contentListItems.AddRange(UpdateContent(_les.beschrijving,_les.id));
@@ -286,11 +286,11 @@ namespace TeltaRen
 
                     foreach(int vak in _les.vakken)
                     {
-                        foreach(Les _tl in realm.All<Les>().Where(v => v.id == _les.id).ToList())
+                        foreach(Les storedLes in realm.All<Les>().Where(v => v.id == _les.id).ToList())
                         {
-                            _tl.creationdate = _les.creationdate;
-                            _tl.updatedate = _les.updatedate;
-                            _tl.titel = _les.titel;
+                            storedLes.creationdate = _les.creationdate;
+                            storedLes.updatedate = _les.updatedate;
+                            storedLes.titel = _les.titel;
                         }
 
                         // Only adds a LesVak link that does not already exist, so repeated syncs
@@ -463,17 +463,13 @@ namespace TeltaRen
         {
             List<ContentListItem> contentListItems = new List<ContentListItem>(listitems.Count);
 
-            foreach(ContentListItem _item in listitems)
+            foreach(ContentListItem item in listitems)
             {
-                ContentListItem item = _item;
-                item.label = _item.label;
-                item.content = _item.content;
                 // The list kind, as SaveContentListItem stores it: GetContentListData filters on
                 // the list kind name.
                 item.content_type = type.ToString();
                 item.content_id = content.content_id;
                 item.content_parent_index = content.content_index;
-                item.list_index = _item.list_index;
                 
                 if(type == ContentType.afbeeldingen)
                 {
@@ -483,17 +479,17 @@ namespace TeltaRen
                         // example, content_id 5, parent index 2 and list_index 0 give "/5_2_0".
                         // That name should stay unique per item, so stored files do not overwrite
                         // each other.
-                        item.content = ImageDownloader.Download(_item.content, "/"+content.content_id+"_"+_item.content_parent_index+"_"+_item.list_index);
+                        item.content = ImageDownloader.Download(item.content, "/"+content.content_id+"_"+item.content_parent_index+"_"+item.list_index);
                     }
                 }
 
                 if(type == ContentType.videos)
                 {
-                    item.content_url = _item.content;
+                    item.content_url = item.content;
 
                     // videos collects every video item seen by this SyncObject, across inserts and
                     // updates, and is never cleared here.
-                    item.content = VideoUrlCreator.Create(_item.content, "/"+content.content_id+"_"+_item.content_parent_index+"_"+_item.list_index);
+                    item.content = VideoUrlCreator.Create(item.content, "/"+content.content_id+"_"+item.content_parent_index+"_"+item.list_index);
                     videos.Add(item);
                 }
 
@@ -507,29 +503,25 @@ namespace TeltaRen
         {
             List<ContentExtraListItem> contentExtraListItems = new List<ContentExtraListItem>(listitems.Count);
 
-            foreach(ContentExtraListItem _item in listitems)
+            foreach(ContentExtraListItem item in listitems)
             {
-                ContentExtraListItem item = _item;
-                item.label = _item.label;
-                item.content_extra = _item.content_extra;
                 item.content_extra_type = type.ToString();
                 item.content_extra_id = contentExtra.content_extra_id;
                 item.content_extra_parent_index = contentExtra.content_extra_index;
-                item.list_index = _item.list_index;
 
                 if(type == ContentType.afbeeldingen)
                 {
                     if(item.content_extra != null)
                     {
-                        item.content_extra = ImageDownloader.Download(_item.content_extra, "/"+contentExtra.content_extra_id+"_"+_item.content_extra_parent_index+"_"+_item.list_index);
+                        item.content_extra = ImageDownloader.Download(item.content_extra, "/"+contentExtra.content_extra_id+"_"+item.content_extra_parent_index+"_"+item.list_index);
                     }
                 }
 
                 if(type == ContentType.videos)
                 {
-                    item.content_extra_url = _item.content_extra;
+                    item.content_extra_url = item.content_extra;
 
-                    item.content_extra = VideoUrlCreator.Create(_item.content_extra, "/"+contentExtra.content_extra_id+"_"+_item.content_extra_parent_index+"_"+_item.list_index);
+                    item.content_extra = VideoUrlCreator.Create(item.content_extra, "/"+contentExtra.content_extra_id+"_"+item.content_extra_parent_index+"_"+item.list_index);
                     videosExtra.Add(item);
                 }
 
@@ -579,8 +571,6 @@ namespace TeltaRen
                                         };
             foreach(Content c in _content)
             {
-                // Assigns the field to itself, so it has no effect.
-                c.content_type = c.content_type;
                 c.content_id = id;
                 cs.content.Add(c);
 
@@ -591,13 +581,10 @@ namespace TeltaRen
                 List<ContentListItem> iListNumbers = SaveContentListItem(c.content_list_numbers,c,ContentType.list_numbers);
                 List<ContentListItem> iListBullet = SaveContentListItem(c.content_list_bullet,c,ContentType.list_bullet);
 
-                List<ContentListItem> items = new List<ContentListItem>(iAfbeeldingen.Count+iVideos.Count+iListNumbers.Count+iListBullet.Count);
-                items.AddRange(iAfbeeldingen);
-                items.AddRange(iVideos);
-                items.AddRange(iListNumbers);
-                items.AddRange(iListBullet);
-
-                cs.contentListItems.AddRange(items);
+                cs.contentListItems.AddRange(iAfbeeldingen);
+                cs.contentListItems.AddRange(iVideos);
+                cs.contentListItems.AddRange(iListNumbers);
+                cs.contentListItems.AddRange(iListBullet);
             }
             return cs;
         }
@@ -614,7 +601,6 @@ namespace TeltaRen
             ces.contentExtraListItems = new List<ContentExtraListItem>();
             foreach(ContentExtra c in _contentextra)
             {
-                c.content_extra_type = c.content_extra_type;
                 c.content_extra_id = id;
                 ces.contentExtra.Add(c);
                 // Throws before the try block if content_extra_afbeeldingen is null, and that
@@ -627,16 +613,11 @@ namespace TeltaRen
                     List<ContentExtraListItem> iListNumbers = SaveContentExtraListItem(c.content_extra_list_numbers,c,ContentType.list_numbers);
                     List<ContentExtraListItem> iListBullet = SaveContentExtraListItem(c.content_extra_list_bullet,c,ContentType.list_bullet);
 
-   
-                    // The capacity is only a size hint, so using videosExtra.Count here changes
-                    // only the preallocation and not the result.
-                    List<ContentExtraListItem> items = new List<ContentExtraListItem>(iAfbeeldingen.Count + videosExtra.Count + iListNumbers.Count + iListBullet.Count);
-                    items.AddRange(iAfbeeldingen);
-                    items.AddRange(iVideos);
-                    items.AddRange(iListNumbers);
-                    items.AddRange(iListBullet);
 
-                    ces.contentExtraListItems.AddRange(items);
+                    ces.contentExtraListItems.AddRange(iAfbeeldingen);
+                    ces.contentExtraListItems.AddRange(iVideos);
+                    ces.contentExtraListItems.AddRange(iListNumbers);
+                    ces.contentExtraListItems.AddRange(iListBullet);
                 }
                 catch(Exception ex)
                 {
@@ -656,11 +637,8 @@ namespace TeltaRen
         {
             List<ContentListItem> contentListItems = new List<ContentListItem>();
 
-            foreach(ContentListItem _item in listitems)
+            foreach(ContentListItem item in listitems)
             {
-                ContentListItem item = _item;
-
-                item.content = _item.content;
                 item.content_id = content.content_id;
                 item.content_parent_index = content.content_index;
                 item.content_type = type.ToString();
@@ -669,15 +647,15 @@ namespace TeltaRen
                 {
                     if(item.content != null)
                     {
-                        item.content = ImageDownloader.Download(_item.content, "/"+content.content_id+"_"+_item.content_parent_index+"_"+_item.list_index);
+                        item.content = ImageDownloader.Download(item.content, "/"+content.content_id+"_"+item.content_parent_index+"_"+item.list_index);
                     }
                 }
 
                 if(type == ContentType.videos)
                 {
-                    item.content_url = _item.content;
+                    item.content_url = item.content;
 
-                    item.content = VideoUrlCreator.Create(_item.content, "/"+content.content_id+"_"+_item.content_parent_index+"_"+_item.list_index);
+                    item.content = VideoUrlCreator.Create(item.content, "/"+content.content_id+"_"+item.content_parent_index+"_"+item.list_index);
                     videos.Add(item);
                 }
 
@@ -694,10 +672,8 @@ namespace TeltaRen
         {
             List<ContentExtraListItem> contentExtraListItems = new List<ContentExtraListItem>();
 
-            foreach(ContentExtraListItem _item in listitems)
+            foreach(ContentExtraListItem item in listitems)
             {
-                ContentExtraListItem item = _item;
-                item.content_extra = _item.content_extra;
                 item.content_extra_id = contentExtra.content_extra_id;
                 item.content_extra_parent_index = contentExtra.content_extra_index;
                 item.content_extra_type = type.ToString();
@@ -706,15 +682,15 @@ namespace TeltaRen
                 {
                     if(item.content_extra != null)
                     {
-                        item.content_extra = ImageDownloader.Download(_item.content_extra, "/"+contentExtra.content_extra_id+"_"+_item.content_extra_parent_index+"_"+_item.list_index);
+                        item.content_extra = ImageDownloader.Download(item.content_extra, "/"+contentExtra.content_extra_id+"_"+item.content_extra_parent_index+"_"+item.list_index);
                     }
                 }
 
                 if(type == ContentType.videos)
                 {
-                    item.content_extra_url = _item.content_extra;
+                    item.content_extra_url = item.content_extra;
 
-                    item.content_extra = VideoUrlCreator.Create(_item.content_extra, "/"+contentExtra.content_extra_id+"_"+_item.content_extra_parent_index+"_"+_item.list_index);
+                    item.content_extra = VideoUrlCreator.Create(item.content_extra, "/"+contentExtra.content_extra_id+"_"+item.content_extra_parent_index+"_"+item.list_index);
                     videosExtra.Add(item);
                 }
 
@@ -729,9 +705,8 @@ namespace TeltaRen
         {
             try 
             {
-                var test = "GetLespaketten: ";
                 // Queries the store a second time only to log the count.
-                Console.WriteLine(test + Realm.GetInstance().All<Lespakket>().OrderBy(l => l._id).Count());
+                Console.WriteLine("GetLespaketten: " + Realm.GetInstance().All<Lespakket>().OrderBy(l => l._id).Count());
                 return Realm.GetInstance().All<Lespakket>().OrderBy(l => l._id).ToList<Lespakket>();
             }
             catch (Exception ex){
