@@ -46,7 +46,7 @@ namespace TeltaRen
             Content = new AbsoluteLayout
             {
                 Padding = 0,
-                BackgroundColor = MELNEMEX.COLOR(0,0,0),
+                BackgroundColor = Color.Black,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Children ={

@@ -600,7 +600,7 @@ namespace TeltaRen
 					{
 						Text = MELNEMEX.LOC("playvideo", true),
 						TextColor=Color.White,
-                        BackgroundColor=COLOR(57,151,198),
+                        BackgroundColor=txt_lightblue,
                         CornerRadius=0
 					};
 
@@ -744,14 +744,14 @@ namespace TeltaRen
 				{
                     content_right.Children.Add(new BoxView 
                     {
-                        BackgroundColor=COLOR(57,151,198),
+                        BackgroundColor=txt_lightblue,
                         HeightRequest=1,
                         HorizontalOptions=LayoutOptions.Fill
                     });
 					var button = new Button
 					{
 						Text = MELNEMEX.LOC("readmore",true),
-                        TextColor=COLOR(57,151,198),
+                        TextColor=txt_lightblue,
                         HorizontalOptions = LayoutOptions.Start,
                         BackgroundColor= Color.Transparent,
                         BorderColor=Color.Transparent

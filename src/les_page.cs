@@ -146,7 +146,7 @@ namespace TeltaRen
             // or 45 as the bar height.
             var top_bar = new StackLayout
             {
-                BackgroundColor = MELNEMEX.COLOR(57, 151, 198),
+                BackgroundColor = MELNEMEX.txt_lightblue,
                 HeightRequest = (float)App.DeviceValue(85, 45),
                 MinimumHeightRequest = 85f,
                 VerticalOptions = LayoutOptions.Start,
@@ -361,7 +361,7 @@ namespace TeltaRen
 
                 Label subItem = new Label
                 {
-                    TextColor = MELNEMEX.COLOR(57, 151, 198),
+                    TextColor = MELNEMEX.txt_lightblue,
                     FontSize = 10,
                     FontAttributes = FontAttributes.Bold
                 };
@@ -415,7 +415,7 @@ namespace TeltaRen
             grid.HorizontalOptions = LayoutOptions.FillAndExpand;
             grid.RowSpacing = 0;
             grid.ColumnSpacing = 1;
-            grid.BackgroundColor = MELNEMEX.COLOR(57, 151, 198);
+            grid.BackgroundColor = MELNEMEX.txt_lightblue;
             grid.Padding = 0;
             grid.HeightRequest = 50;
             grid.MinimumHeightRequest = 50;

@@ -300,7 +300,7 @@ namespace TeltaRen
             {
                 return new StackLayout
                 {
-                    BackgroundColor = MELNEMEX.COLOR(57, 151, 198, 1),
+                    BackgroundColor = MELNEMEX.txt_lightblue,
                     Orientation = StackOrientation.Vertical,
                     HeightRequest = App.DeviceValue(85, 45),
                     MinimumHeightRequest = App.DeviceValue(85, 85),
@@ -442,7 +442,7 @@ namespace TeltaRen
 
                     Label lesvakkenLabel = new Label
                     {
-                        TextColor = MELNEMEX.COLOR(57, 151, 198),
+                        TextColor = MELNEMEX.txt_lightblue,
                         FontSize = 10,
                         FontAttributes = FontAttributes.Bold,
                         HorizontalOptions = LayoutOptions.Start,

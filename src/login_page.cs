@@ -53,7 +53,7 @@ namespace TeltaRen
             // Any type other than loginform shows the intro text.
             if (type != LoginType.loginform) { content = login_content_info(); } else { content = login_content_form(); }
             this.Padding = new Thickness(0, 0);
-            this.BackgroundColor = MELNEMEX.COLOR(57, 151, 198);
+            this.BackgroundColor = MELNEMEX.txt_lightblue;
             NavigationPage.SetHasNavigationBar(this, false);
             StackLayout main_stack = new StackLayout();
             main_stack.Children.Add(login_page_header());
@@ -160,14 +160,14 @@ namespace TeltaRen
             {
                 Text = MELNEMEX.LOC("ext_store", true),
                 CornerRadius = 0,
-                TextColor = MELNEMEX.COLOR(255, 255, 255),
+                TextColor = Color.White,
                 BackgroundColor = MELNEMEX.COLOR(255, 255, 255, 0.20)
             };
             btn_profile = new CustomButton()
             {
                 Text = MELNEMEX.LOC("ext_profile", true),
                 CornerRadius = 0,
-                TextColor = MELNEMEX.COLOR(255, 255, 255),
+                TextColor = Color.White,
                 BackgroundColor = MELNEMEX.COLOR(255, 255, 255, 0.20)
             };
 

@@ -21,8 +21,8 @@ namespace TeltaRen
             btn_logout = new CustomButton { Text = MELNEMEX.LOC("logout", true), CornerRadius = 2, BackgroundColor = Color.FromRgb(255, 70, 70), TextColor = Color.White };
             btn_cancel = new CustomButton { Text = MELNEMEX.LOC("cancel", true), CornerRadius = 2, BackgroundColor = Color.Gray, TextColor = Color.White };
 
-            btn_save = new CustomButton { Text = MELNEMEX.LOC("updateProfile", true), BackgroundColor = MELNEMEX.COLOR(57, 151, 198), TextColor = Color.White, CornerRadius = 2 };
-            btn_save_password = new CustomButton { Text = MELNEMEX.LOC("updatePassword", true), BackgroundColor = MELNEMEX.COLOR(57, 151, 198), TextColor = Color.White, CornerRadius = 2 };
+            btn_save = new CustomButton { Text = MELNEMEX.LOC("updateProfile", true), BackgroundColor = MELNEMEX.txt_lightblue, TextColor = Color.White, CornerRadius = 2 };
+            btn_save_password = new CustomButton { Text = MELNEMEX.LOC("updatePassword", true), BackgroundColor = MELNEMEX.txt_lightblue, TextColor = Color.White, CornerRadius = 2 };
 
             lbl_pw_error = new Label { TextColor = MELNEMEX.COLOR(112, 111, 111), IsVisible = false, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.CenterAndExpand };
             lbl_pws_error = new Label { TextColor = MELNEMEX.COLOR(112, 111, 111), IsVisible = false, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.CenterAndExpand };

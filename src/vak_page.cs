@@ -29,7 +29,7 @@ namespace TeltaRen
 
             var top_bar = new StackLayout
             {
-                BackgroundColor = MELNEMEX.COLOR(57, 151, 198),
+                BackgroundColor = MELNEMEX.txt_lightblue,
                 HeightRequest = (float)App.DeviceValue(85, 45),
                 Spacing = 0,
                 Children =
