@@ -139,8 +139,7 @@ namespace TeltaRen
         /// </summary>
         public static int DeviceValue(int iOS, int Android)
         {
-            string runtime = RuntimePlatform;
-            if (runtime == Device.iOS)
+            if (RuntimePlatform == Device.iOS)
             {
                 return iOS;
             }
@@ -153,8 +152,7 @@ namespace TeltaRen
 
         public static string DeviceValue(string iOS, string Android)
         {
-            string runtime = RuntimePlatform;
-            if (runtime == Device.iOS)
+            if (RuntimePlatform == Device.iOS)
             {
                 return iOS;
             }

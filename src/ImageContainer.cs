@@ -39,7 +39,7 @@ namespace TeltaRen
             btnFullScreen.Clicked += (object sender, EventArgs e) =>
             {
                 var imagepath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + images[current].content;
-                Navigation.PushModalAsync(new ImageZoomContainer(imagepath) as Page, true);
+                Navigation.PushModalAsync(new ImageZoomContainer(imagepath), true);
             };
 
             image = new Image { HeightRequest = 24, HorizontalOptions = LayoutOptions.FillAndExpand, Aspect = Aspect.AspectFit };

@@ -370,13 +370,11 @@ namespace TeltaRen
 
         public static StackLayout DIVIDER()
         {
-            var divider = new StackLayout
+            return new StackLayout
             {
                 Padding = 10,
                 BackgroundColor = COLOR(236, 236, 237)
             };
-
-            return divider;
         }
 
         public static StackLayout CATEGORY(string text)
@@ -671,8 +669,6 @@ namespace TeltaRen
 
                             (_content.Children[vidIndex] as VideoContainer).IsVisible = true;
 							(_content.Children[vidIndex] as VideoContainer).IsEnabled = true;
-
-                            video.FileSource = video.FileSource;
 
                             (_content.Children[vidIndex] as VideoContainer).FileSource = video.FileSource;
                             (_content.Children[vidIndex] as VideoContainer).PlayAction();

@@ -27,13 +27,13 @@ namespace TeltaRen
                     var response = await httpClient.PostAsync(App.URL, content);
 
                     var jsonResponse = await response.Content.ReadAsStringAsync();
-                    PingResponse prresponse = JsonConvert.DeserializeObject<PingResponse>(jsonResponse);
+                    PingResponse pingResponse = JsonConvert.DeserializeObject<PingResponse>(jsonResponse);
 
                     Console.WriteLine("response tostring: " + response.Content.ToString());
                     Console.WriteLine("response: " + jsonResponse);
-                    Console.WriteLine(prresponse.equation + " " + prresponse.valid);
+                    Console.WriteLine(pingResponse.equation + " " + pingResponse.valid);
 
-                    return prresponse.valid;
+                    return pingResponse.valid;
                 }
             }
             catch(Exception e)

@@ -12,10 +12,7 @@ namespace TeltaRen
 		public static string Create(string url, string subPath)
 		{			
 			var filename = Path.GetFileName(url);
-			var documentsPath = "";
-
-			documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-			documentsPath = documentsPath + "/videos" + subPath;	
+			var documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/videos" + subPath;
 
 			if (!Directory.Exists(documentsPath))
 				Directory.CreateDirectory(documentsPath);

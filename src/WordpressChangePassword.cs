@@ -24,9 +24,7 @@ namespace TeltaRen
 
                 Console.WriteLine("password Changed: " + responseString);
 
-                bool result = Convert.ToBoolean(Encoding.Default.GetString(response));
-
-                return result;
+                return Convert.ToBoolean(responseString);
             }
         }
 

@@ -147,7 +147,7 @@ namespace TeltaRen
             var top_bar = new StackLayout
             {
                 BackgroundColor = MELNEMEX.txt_lightblue,
-                HeightRequest = (float)App.DeviceValue(85, 45),
+                HeightRequest = App.DeviceValue(85, 45),
                 MinimumHeightRequest = 85f,
                 VerticalOptions = LayoutOptions.Start,
                 Orientation = StackOrientation.Vertical,
@@ -157,7 +157,7 @@ namespace TeltaRen
                 {
                     new StackLayout {
                         Orientation = StackOrientation.Horizontal,
-                        Padding = new Thickness(14f, (float)App.DeviceValue(34, 14), 14f, 14f),
+                        Padding = new Thickness(14f, App.DeviceValue(34, 14), 14f, 14f),
                         Children =
                         {
                             new Grid
@@ -316,28 +316,28 @@ namespace TeltaRen
         /// </summary>
         public ListView CreateVakkenList(List<Vak> vakken)
         {
-            var events = new ListView { };
+            var vakListView = new ListView { };
 
             // A zero-height header label.
-            events.Header = new Label { HeightRequest = 0 };
+            vakListView.Header = new Label { HeightRequest = 0 };
 
-            events.RowHeight = 86;
-            events.SeparatorVisibility = SeparatorVisibility.None;
-            events.HorizontalOptions = LayoutOptions.FillAndExpand;
-            events.BackgroundColor = Color.White;
-            events.VerticalOptions = LayoutOptions.Start;
-            events.ItemsSource = vakken;
-            events.ItemTemplate = new DataTemplate(typeof(VakListCell));
+            vakListView.RowHeight = 86;
+            vakListView.SeparatorVisibility = SeparatorVisibility.None;
+            vakListView.HorizontalOptions = LayoutOptions.FillAndExpand;
+            vakListView.BackgroundColor = Color.White;
+            vakListView.VerticalOptions = LayoutOptions.Start;
+            vakListView.ItemsSource = vakken;
+            vakListView.ItemTemplate = new DataTemplate(typeof(VakListCell));
 
-            events.ItemTapped += async (sender, e) => {
+            vakListView.ItemTapped += async (sender, e) => {
                 var item = e.Item as Vak;
                 // Clearing the selection lets the same row be tapped again after returning.
-                events.SelectedItem = null; //de-select
+                vakListView.SelectedItem = null; //de-select
                 await Navigation.PushModalAsync(new vak_page(item.id), true);
                 return;
             };
 
-            return events;
+            return vakListView;
         }
 
         /// <summary>

@@ -116,13 +116,12 @@ namespace TeltaRen
 
         public BoxView Divider()
         {
-            BoxView div = new BoxView()
+            return new BoxView()
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 BackgroundColor = MELNEMEX.COLOR(255, 255, 255, 0.50),
                 HeightRequest = 1,
             };
-            return div;
         }
 
         /// <summary>

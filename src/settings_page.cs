@@ -148,21 +148,21 @@ namespace TeltaRen
 
                 await Task.Run(() =>
                 {
-                    ping = new WordpressLogin().Login(Settings.UserName, Settings.Password); ;
+                    ping = new WordpressLogin().Login(Settings.UserName, Settings.Password);
                 });
 
                 if (ping != null && ping.valid)
                 {
-                    bool changedUserSuccesfully = false;
+                    bool changedPasswordSuccesfully = false;
 
 
                     //update password
                     await Task.Run(() =>
                     {
-                        changedUserSuccesfully = new WordpressChangePassword(ent_pw_new.Text).ChangePassword();
+                        changedPasswordSuccesfully = new WordpressChangePassword(ent_pw_new.Text).ChangePassword();
                     });
 
-                    if (changedUserSuccesfully)
+                    if (changedPasswordSuccesfully)
                     {
                         Settings.Password = ent_pw_new.Text;
                         Navigation.PopModalAsync();
@@ -202,10 +202,10 @@ namespace TeltaRen
 
         class EntrySettings : DarkEntry
         {
-            public EntrySettings(string settingsKey = "", string placeholder = "", bool isPassword = false)
+            public EntrySettings(string text = "", string placeholder = "", bool isPassword = false)
             {
                 if (isPassword) IsPassword = true;
-                Text = settingsKey;
+                Text = text;
                 TextColor = MELNEMEX.COLOR(170, 170, 170);
                 BackgroundColor = MELNEMEX.COLOR(240, 240, 240);
                 HorizontalOptions = LayoutOptions.FillAndExpand;

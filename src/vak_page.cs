@@ -30,13 +30,13 @@ namespace TeltaRen
             var top_bar = new StackLayout
             {
                 BackgroundColor = MELNEMEX.txt_lightblue,
-                HeightRequest = (float)App.DeviceValue(85, 45),
+                HeightRequest = App.DeviceValue(85, 45),
                 Spacing = 0,
                 Children =
                 {
                     new StackLayout {
                         Orientation = StackOrientation.Horizontal,
-                        Padding = new Thickness(14f, (float)App.DeviceValue(34, 14), 14f, 14f),
+                        Padding = new Thickness(14f, App.DeviceValue(34, 14), 14f, 14f),
                         Children =
                         {
                             new Grid
