@@ -169,8 +169,7 @@ namespace Android.Media
 {
     public class MediaPlayer
     {
-        public Android.Views.ISurfaceHolder Display { get; private set; }
-        public void SetDisplay(Android.Views.ISurfaceHolder holder) { Display = holder; }
+        public void SetDisplay(Android.Views.ISurfaceHolder holder) { }
     }
 }
 
